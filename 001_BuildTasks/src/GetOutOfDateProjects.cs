@@ -71,6 +71,7 @@ namespace BuildTasks
             }
 
             List<ITaskItem> result_OutOfDate = new List<ITaskItem>();
+            List<ITaskItem> result_UpToDate = new List<ITaskItem>();
 
             // cache all of the items
             foreach (var m in makefiles)
@@ -101,19 +102,25 @@ namespace BuildTasks
                 if (updateTLogs)
                 {
                     Log.LogMessage(MessageImportance.High, "Projgen: Updating tlogs for " + m);
-                    UpdateProjectTLogs task = new UpdateProjectTLogs();
-                    task.doLog = false;
-                    task.CodeBranch = this.CodeBranch;
-                    task.ProjectDirectory = Path.GetDirectoryName(m);
-                    // The custom build list name is derived from the read tlog by swapping
-                    // "ProjGenCompile" for "CustomBuild"; the same path patterns must hold for
-                    // both swaps.
-                    task.CustomBuild = TLogFileRead.Replace("ProjGenCompile", "CustomBuild");
-                    task.TLogFileRead = TLogFileRead;
-                    task.TLogFileWrite = TLogFileRead.Replace(".read.", ".write.");
-                    task.Outputs = new ITaskItem[] { taskItem };
-                    task.Execute();
+                    result_UpToDate.Add(taskItem);
                 }
+            }
+
+            // One update for all of them, since each run rewrites the tlogs whole.
+            if (result_UpToDate.Count > 0)
+            {
+                UpdateProjectTLogs task = new UpdateProjectTLogs();
+                task.doLog = false;
+                task.CodeBranch = this.CodeBranch;
+                task.ProjectDirectory = Path.GetDirectoryName(result_UpToDate[0].ItemSpec);
+                // The custom build list name is derived from the read tlog by swapping
+                // "ProjGenCompile" for "CustomBuild"; the same path patterns must hold for
+                // both swaps.
+                task.CustomBuild = TLogFileRead.Replace("ProjGenCompile", "CustomBuild");
+                task.TLogFileRead = TLogFileRead;
+                task.TLogFileWrite = TLogFileRead.Replace(".read.", ".write.");
+                task.Outputs = result_UpToDate.ToArray();
+                task.Execute();
             }
 
             OutOfDateSources = result_OutOfDate.ToArray();

@@ -106,7 +106,7 @@ namespace BuildTasks
         /// </summary>
         static ProjGenCache()
         {
-            SetCodeRoot("%RS_CODEBRANCH%\\");
+            SetCodeRoot("%RS_CODEBRANCH%" + Path.DirectorySeparatorChar);
         }
 
         private static string cacheFolder = "";
@@ -119,7 +119,7 @@ namespace BuildTasks
                 root += Path.DirectorySeparatorChar;
             }
             cacheRoot = FixPath(root);
-            cacheFolder = Path.Combine(cacheRoot, @"objects\cache\");
+            cacheFolder = Path.Combine(cacheRoot, "objects", "cache") + Path.DirectorySeparatorChar;
             // A failure to create the folder is swallowed here; it resurfaces only when a cache
             // file is saved into it.
             try
@@ -286,7 +286,7 @@ namespace BuildTasks
             // a makefile under the root at "a\b.mk" this gives "a_b.mk.cache" in the cache folder.
             // A path outside the root is returned absolute and loses its first two characters
             // instead.
-            cacheName = FileUtils.GetRelativePath(cacheName, cacheRoot).Replace('\\', '_').Substring(2);
+            cacheName = FileUtils.GetRelativePath(cacheName, cacheRoot).Replace(Path.DirectorySeparatorChar, '_').Substring(2);
             cacheName = Path.Combine(ProjGenCache.cacheFolder, cacheName);
             return cacheName;
         }

@@ -48,7 +48,7 @@ namespace BuildTasks
             // project directory as a folder, not a file.
             if(!ProjectDirectory.EndsWith(@"\") && !ProjectDirectory.EndsWith(@"/"))
             {
-                ProjectDirectory = ProjectDirectory + @"\";
+                ProjectDirectory = ProjectDirectory + Path.DirectorySeparatorChar;
             }
 
             // setup
@@ -66,6 +66,29 @@ namespace BuildTasks
             StringBuilder sw = new StringBuilder(4096);
             List<String> removeParserFiles = new List<string>();
             List<String> newParserFiles = new List<string>();
+            List<ProjGenCache> caches = new List<ProjGenCache>(Outputs.Length);
+
+            //RULE: determine if we need to parse files
+            StringBuilder sw3 = new StringBuilder(4096);
+            // Only root ("^") lines from the existing custom build file are kept; they are
+            // compared against upper-cased input paths.
+            HashSet<string> customBuild = new HashSet<string>();
+            if (File.Exists(CustomBuild))
+            {
+                var lines = File.ReadAllLines(CustomBuild);
+                foreach (var line in lines)
+                {
+                    if (!String.IsNullOrEmpty(line) && line[0] == '^')
+                    {
+                        customBuild.Add(line);
+                    }
+                }
+
+            }
+            HashSet<string> usedInputs = new HashSet<string>();
+            // Every input is recorded with the parser archive as its companion, so a change to
+            // the parser also invalidates the inputs.
+            String parser = Environment.ExpandEnvironmentVariables(@"%RS_TOOLSROOT%\bin\coding\python\parCodeGen.zip").ToUpper();
             foreach (var t in Outputs)
             {
                 String makefile = t.GetMetadata("MakefilePath");
@@ -98,27 +121,7 @@ namespace BuildTasks
                     }
                 }
 
-                //RULE: determine if we need to parse files
-                StringBuilder sw3 = new StringBuilder(4096);
-                // Only root ("^") lines from the existing custom build file are kept; they are
-                // compared against upper-cased input paths.
-                HashSet<string> customBuild = new HashSet<string>();
-                if (File.Exists(CustomBuild))
-                {
-                    var lines = File.ReadAllLines(CustomBuild);
-                    foreach (var line in lines)
-                    {
-                        if (!String.IsNullOrEmpty(line) && line[0] == '^')
-                        {
-                            customBuild.Add(line);
-                        }
-                    }
-
-                }
-                HashSet<string> usedInputs = new HashSet<string>();
-                // Every input is recorded with the parser archive as its companion, so a change to
-                // the parser also invalidates the inputs.
-                String parser = Environment.ExpandEnvironmentVariables(@"%RS_TOOLSROOT%\bin\coding\python\parCodeGen.zip").ToUpper();
+                caches.Add(cache);
                 foreach (var cacheInfo in cache.inputs)
                 {
                     var local = "^" + cacheInfo.name.ToUpper();
@@ -132,27 +135,24 @@ namespace BuildTasks
                     usedInputs.Add(local);
                     sw3.Append(local + "\r\n" + parser + "\r\n");
                 }
-                Uri projUri = new Uri(ProjectDirectory);
-                // detect any inputs that are no longer needed
-                foreach (var line in customBuild)
-                {
-                    if (!usedInputs.Contains(line))
-                    {
-                        // Strips the "^" to get the path back; these entries are upper-cased, so
-                        // the relative names reported are upper-case too.
-                        Uri uriB = new Uri(line.Substring(1));
-                        removeParserFiles.Add(projUri.MakeRelativeUri(uriB).ToString().Replace('/', '\\'));
-                    }
-                }
-
-                // Rewritten for each makefile in turn, so with several Outputs only the last
-                // makefile's inputs remain.
-                File.WriteAllText(CustomBuild, sw3.ToString());
-
-                // Called once per makefile with a single cache, so the read tlog likewise holds
-                // only the last makefile.
-                UpdateReadTLog(TLogFileRead, new List<ProjGenCache>(1) { cache });
             }
+            Uri projUri = new Uri(ProjectDirectory);
+            // detect any inputs that are no longer needed
+            foreach (var line in customBuild)
+            {
+                if (!usedInputs.Contains(line))
+                {
+                    // Strips the "^" to get the path back; these entries are upper-cased, so
+                    // the relative names reported are upper-case too.
+                    Uri uriB = new Uri(line.Substring(1));
+                    removeParserFiles.Add(projUri.MakeRelativeUri(uriB).ToString().Replace('/', Path.DirectorySeparatorChar));
+                }
+            }
+
+            // Written once, with the inputs of every makefile.
+            File.WriteAllText(CustomBuild, sw3.ToString());
+
+            UpdateReadTLog(TLogFileRead, caches);
 
             if (!String.IsNullOrEmpty(TLogFileWrite))
             {
