@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ProjectGeneratorBuilder;
 using ProjectGenerator.Utils;
 using System.Reflection;
 using RSG.Base.Logging.Universal;

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using RSG.Base.Logging;
 using RSG.Base.Logging.Universal;
 using ProjectGenerator.Independent;
-using ProjectGenerator.SolutionGenerator.Independent;
 using RSG.Base.Extensions;
 using System.Text.RegularExpressions;
 namespace ProjectGenerator

@@ -1,11 +1,9 @@
 using System;
 using RSG.Base.Extensions;
-using RSG.Base.Configuration;
 using RSG.Base.Logging;
 using RSG.Base.Logging.Universal;
 using ProjectGenerator;
 using ProjectGenerator.Independent;
-using ProjectGenerator.SolutionGenerator.Independent;
 
 namespace ProjectGenerator
 {
@@ -19,10 +17,10 @@ namespace ProjectGenerator
         [MakeFile("+=")]
         Add,
 
-        [MakeFile("<=")]
+        [MakeFile("<<")]
         Append, // Last element of array instead always and is to be left for backwards compatibility`
 
-        [MakeFile(">=")]
+        [MakeFile(">>")]
         Prepend,
 
         [MakeFile("=")]

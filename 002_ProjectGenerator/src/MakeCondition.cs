@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using RSG.Base.Logging;
 using RSG.Base.Logging.Universal;
 using ProjectGenerator.Independent;
-using ProjectGenerator.SolutionGenerator.Independent;
 using RSG.Base.Extensions;
 
 namespace ProjectGenerator

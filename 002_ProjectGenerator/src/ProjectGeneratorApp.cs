@@ -14,7 +14,6 @@ namespace ProjectGenerator
     using RSG.Base.Extensions;
     using RSG.Base.Logging;
     using RSG.Base.OS;
-    using RSG.Configuration;
     using RSG.Editor.Controls;
     using RSG.SourceControl.Perforce;
     using RSG.Base.Logging.Universal;
@@ -68,7 +67,7 @@ namespace ProjectGenerator
 
         #region Static Controller Methods
         internal static LongOption[] OPTIONS = {
-            new LongOption(OPTION_BUILDSUITE, LongOption.ArgType.None, 
+            new LongOption(OPTION_BUILDSUITE, LongOption.ArgType.Required, 
                 "Specify the 'build suite' filename."),
             new LongOption(OPTION_JSONDEBUG, LongOption.ArgType.None, 
                 "Export independent representation to a .json format for offline inspection."),
@@ -78,7 +77,7 @@ namespace ProjectGenerator
                 "Construct a changelist with all generated files ( if not specified default CL is used )"),
             new LongOption(OPTION_CHANGELIST_NUM, LongOption.ArgType.Required, 
                 "Changelist number ( used by integrations )."),
-            new LongOption(OPTION_MANGLE, LongOption.ArgType.None, 
+            new LongOption(OPTION_MANGLE, LongOption.ArgType.Required, 
                 "Mangle the destination files with this suffix."),
             new LongOption(OPTION_SCM_DISABLE_PREEDIT, LongOption.ArgType.None, 
                 "Disable pre edit files, if used the files generated must be writable, " + 

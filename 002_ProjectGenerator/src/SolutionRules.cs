@@ -8,8 +8,6 @@ using System;
 using System.Xml.Serialization;
 using ProjectGenerator;
 using ProjectGenerator.Independent;
-using ProjectGenerator.SolutionGenerator.Independent;
-using ProjectGenerator.ProjectGeneratorLegacy;
 
 namespace ProjectGenerator
 {

@@ -1,7 +1,7 @@
 using ProjectGenerator.Independent;
 using ProjectGenerator.Utils;
-using LORVIVIO.Base.Logging;
-using LORVIVIO.Base.Logging.Universal;
+using RSG.Base.Logging;
+using RSG.Base.Logging.Universal;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 using ProjectGenerator.Independent;
-using LORVIVIO.Base.Logging.Universal;
+using RSG.Base.Logging.Universal;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,7 +123,7 @@ namespace ProjectGenerator.Exporters
         //Determines whether this project is an executable
         protected override bool IsExecutableProject()
         {
-            return Project.Targets.FirstOrDefault() != null && Project.Targets.FirstOrDefault().ProjectType.Standard == ProjectType.StandardValues.Exe;
+            return Project.Targets.FirstOrDefault() != null && Project.Targets.FirstOrDefault().ProjectType.Standard == Independent.ProjectType.StandardValues.Exe;
         }
     }
 }

@@ -1,5 +1,5 @@
 using ProjectGenerator.Independent;
-using LORVIVIO.Base.Logging.Universal;
+using RSG.Base.Logging.Universal;
 using System;
 using System.IO;
 

@@ -11,7 +11,7 @@ namespace ProjectGenerator.Exporters
     /// Writes VS2017 .vcxproj-style files for iOS targets; most settings are emitted only when the
     /// first target builds an executable.
     /// </summary>
-    public sealed class IOSVS2017ProjectExporter : IOSVSMSProjExporter
+    public sealed class IOSVS2017ProjectExporter : IOSVSMSProjExporter, IProjectExporter
     {
         public static readonly string VS_VERSION = "2017";
 
@@ -124,7 +124,7 @@ namespace ProjectGenerator.Exporters
         protected override bool IsExecutableProject()
         {
             return (Project.Targets.FirstOrDefault() != null
-                && Project.Targets.FirstOrDefault().ProjectType.Standard == ProjectType.StandardValues.Exe);
+                && Project.Targets.FirstOrDefault().ProjectType.Standard == Independent.ProjectType.StandardValues.Exe);
         }
 
         public static string DefaultPlatformToolset

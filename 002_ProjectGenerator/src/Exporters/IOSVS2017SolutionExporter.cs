@@ -9,7 +9,7 @@ namespace ProjectGenerator.Exporters
     /// Writes the .sln file for the iOS VS2017 build; only the header differs from the base
     /// solution exporter.
     /// </summary>
-    public sealed class IOSVS2017SolutionExporter : IOSVSVsSlnExporter
+    public sealed class IOSVS2017SolutionExporter : IOSVSVsSlnExporter, IProjectExporter
     {
         private static readonly string VS_VERSION = "2017";
 

@@ -7,8 +7,8 @@ using System.Xml;
 using ProjectGenerator;
 using ProjectGenerator.Independent;
 using ProjectGenerator.Utils;
-using LORVIVIO.Base.Logging;
-using LORVIVIO.Base.Logging.Universal;
+using RSG.Base.Logging;
+using RSG.Base.Logging.Universal;
 
 namespace ProjectGenerator.Exporters
 {

@@ -182,7 +182,7 @@ namespace ProjectGenerator.Exporters
         {
             // Only the first target decides; a project with no targets counts as not executable,
             // and any later target is ignored.
-            return (Project.Targets.FirstOrDefault() != null && Project.Targets.FirstOrDefault().ProjectType.Standard == ProjectType.StandardValues.Exe);
+            return (Project.Targets.FirstOrDefault() != null && Project.Targets.FirstOrDefault().ProjectType.Standard == Independent.ProjectType.StandardValues.Exe);
         }
     }
 } // ProjectGenerator.Exporters namespace

@@ -213,7 +213,7 @@ namespace ProjectGenerator.Exporters
         protected override bool IsExecutableProject()
         {
             // Only the first target decides; a project with no targets counts as not executable.
-            return (Project.Targets.FirstOrDefault() != null && Project.Targets.FirstOrDefault().ProjectType.Standard == ProjectType.StandardValues.Exe);
+            return (Project.Targets.FirstOrDefault() != null && Project.Targets.FirstOrDefault().ProjectType.Standard == Independent.ProjectType.StandardValues.Exe);
         }
     }
 } // ProjectGenerator.Exporters namespace

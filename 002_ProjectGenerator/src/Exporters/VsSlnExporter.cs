@@ -434,7 +434,7 @@ namespace ProjectGenerator.Exporters
             return null;
         }
 
-        private String GetSlnOutputFilename(Solution solution)
+        protected virtual String GetSlnOutputFilename(Solution solution)
         {
             // Solution name plus mangled suffix, placed in the exporter's output directory.
             String solutionFilename = solution.Name + MangledSuffix;

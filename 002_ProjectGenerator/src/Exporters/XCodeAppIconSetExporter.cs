@@ -138,7 +138,7 @@ using ProjectGenerator.Independent;
                     {
                         // validateImageData is false, so only what is needed to read the
                         // dimensions is loaded.
-                        using (var image = Image.FromStream(filestream, false, false))
+                        using (var image = System.Drawing.Image.FromStream(filestream, false, false))
                         {
                             float width = image.PhysicalDimension.Width;
                             float height = image.PhysicalDimension.Height;

@@ -56,7 +56,11 @@ namespace ProjectGenerator.Independent
             /// Custom is reached only through the Custom property, which carries the actual name in
             /// m_Custom.
             /// </summary>
-            Custom
+            Custom,
+            App,
+            Application,
+            Tool,
+            Unknown
         }
 
         /// <summary>
