@@ -3264,7 +3264,7 @@ namespace ProjectGenerator
                                 Project.Environment.Remove(environmentKvp.Key);
                             }
 
-                            Project.Environment.Add(environmentKvp);
+                            Project.Environment.Add(environmentKvp.Key, environmentKvp.Value);
 
                             continue;
                         }
@@ -3900,7 +3900,7 @@ namespace ProjectGenerator
                         Project.Environment.Remove(environmentKvp.Key);
                     }
 
-                    Project.Environment.Add(environmentKvp);
+                    Project.Environment.Add(environmentKvp.Key, environmentKvp.Value);
                     return true;
                 }
             }

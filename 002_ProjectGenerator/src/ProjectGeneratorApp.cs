@@ -350,9 +350,8 @@ namespace ProjectGenerator
                         String fileToScan = Environment.ExpandEnvironmentVariables(unparsedMakefileInput[0]);
                         if (File.Exists(fileToScan))
                         {
-                            // Only the first match is used, and a line must end in CRLF to match;
-                            // files with bare LF endings fall through to the rule below.
-                            Match m = Regex.Match(File.ReadAllText(fileToScan), @"^\s*" + Makefile.MAKEFILE_BUILD_TEMPLATE + @"\s*(.*)\r\n", RegexOptions.Multiline | RegexOptions.Compiled);
+                            // Only the first match is used; the line may end in CRLF or LF.
+                            Match m = Regex.Match(File.ReadAllText(fileToScan), @"^\s*" + Makefile.MAKEFILE_BUILD_TEMPLATE + @"\s*(.*?)\r?$", RegexOptions.Multiline | RegexOptions.Compiled);
                             if (m.Success && (2 == m.Groups.Count))
                             {
                                 buildSuite = m.Groups[1].Value;
@@ -740,7 +739,7 @@ namespace ProjectGenerator
                 Match m = Makefile.MAKEFILE_COMMENT_REGEX.Match(line);
                 if (m.Success && (m.Groups.Count > 1))
                 {
-                    makefiles.Add(m.Groups[1].Value);
+                    makefiles.Add(m.Groups[1].Value.Trim());
                     continue;
                 }
                 makefiles.Add(line);

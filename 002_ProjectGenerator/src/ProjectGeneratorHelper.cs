@@ -85,7 +85,7 @@ namespace ProjectGenerator
 
                 // Without a project or solution name there is nothing to export, so the run is
                 // treated as failed.
-                if (makefile.Project.Name == null && makefile.Solution.Name == null)
+                if (!makefile.Project.IsValid() && !makefile.Solution.IsValid())
                 {
                     Log.Warning("This is not a Project or Solution ( invalid makefile ) no files will be generated.");
                     importedOk = false;
@@ -318,8 +318,9 @@ namespace ProjectGenerator
 
             string thisJsonMakefilename = makefileFilename + JSON_FILETYPE;
             makefile.Project.SerialiseJSON(thisJsonMakefilename);
-            // Opens the JSON file with its associated shell application.
-            Process.Start(thisJsonMakefilename);
+            // Opens the JSON file with its associated shell application; on Unix that is the
+            // desktop's opener, xdg-open, as Mono does not open documents itself.
+            Process.Start(Path.DirectorySeparatorChar == '/' ? new ProcessStartInfo("xdg-open", "\"" + thisJsonMakefilename + "\"") { UseShellExecute = false } : new ProcessStartInfo(thisJsonMakefilename));
 
             // Sanity check that what we wrote is valid
             Project jsonProject = Project.DeserialiseJSON(thisJsonMakefilename);

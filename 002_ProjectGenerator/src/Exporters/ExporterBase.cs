@@ -313,7 +313,7 @@ namespace ProjectGenerator.Exporters
 
             // EvaluateRelativePath returns ".\x" for files inside the base directory; the prefix
             // is dropped so they read just "x".
-            string remove = ".\\";
+            string remove = "." + Path.DirectorySeparatorChar;
             if (destPath.StartsWith(remove))
                 destPath = destPath.Substring(remove.Length);
 
@@ -396,8 +396,8 @@ namespace ProjectGenerator.Exporters
 
             // Removing every "..\" and ".\" flattens paths that leave the project folder, so
             // "..\..\src\a.cpp" yields "src".
-            relativePath = relativePath.Replace("..\\", string.Empty);
-            relativePath = relativePath.Replace(".\\", string.Empty);
+            relativePath = relativePath.Replace(".." + Path.DirectorySeparatorChar, string.Empty);
+            relativePath = relativePath.Replace("." + Path.DirectorySeparatorChar, string.Empty);
 
             return Path.GetDirectoryName(relativePath);
         }
@@ -634,8 +634,8 @@ namespace ProjectGenerator.Exporters
             if (remove != null)
                 destPath = destPath.Replace(remove, string.Empty);
 
-            destPath = destPath.Replace("..\\", string.Empty);
-            destPath = destPath.Replace(".\\", string.Empty);
+            destPath = destPath.Replace(".." + Path.DirectorySeparatorChar, string.Empty);
+            destPath = destPath.Replace("." + Path.DirectorySeparatorChar, string.Empty);
             return destPath;
         }
 

@@ -72,7 +72,7 @@ namespace ProjectGenerator.Independent
             set;
         }
 
-        public IDictionary<String, String> Environment
+        public Dictionary<String, String> Environment
         {
             get;
             set;
@@ -83,8 +83,8 @@ namespace ProjectGenerator.Independent
 		/// <summary>
 		/// Cache fields left for callers to fill; nothing in this class sets them.
 		/// </summary>
-		public IEnumerable<IGrouping<string, Target>> cachedFilenamePatternOverrideGroup;
-		public IEnumerable<IGrouping<FileType, ProjectFile>> groupedTypes;
+		internal IEnumerable<IGrouping<string, Target>> cachedFilenamePatternOverrideGroup;
+		internal IEnumerable<IGrouping<FileType, ProjectFile>> groupedTypes;
 
         #region Constructor
 

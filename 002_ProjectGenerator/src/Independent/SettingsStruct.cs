@@ -121,6 +121,14 @@ namespace ProjectGenerator.Independent
         }
 
         /// <summary>
+        /// For reading a project type back from JSON.
+        /// </summary>
+        public ProjectType()
+            : this(StandardValues.Invalid)
+        {
+        }
+
+        /// <summary>
         /// Constructor by standard value
         /// </summary>
         /// <param name="projectType"></param>
@@ -615,26 +623,26 @@ namespace ProjectGenerator.Independent
         /// The list of extension import settings files to place in .vcxproj file, which is used
         /// for UE4/Fortnite project extensions
         /// </summary>
-        public ICollection<string> ExtensionSettingsImport { get; set; }
+        public List<string> ExtensionSettingsImport { get; set; }
 
         /// <summary>
         /// The list of extension import targets file to place in .vcxproj file, which is used for UE4/Fortnite project extensions
         /// </summary>
-        public ICollection<string> ExtensionTargetsImport { get; set; }
+        public List<string> ExtensionTargetsImport { get; set; }
 
         /// <summary>
         /// Specific property setting for UE4/Fortnite project files
         /// Contains a list of property files the project should include
         /// It's the list of "property_sheets.prop" entries in a ".&lt;platform&gt;.proj_options"
         /// </summary>
-        public ICollection<string> PropertySheets { get; set; }
+        public List<string> PropertySheets { get; set; }
 
         /// <summary>
         /// Specific property setting for UE4/Fortnite project files
         /// Contains a list of property sheets included automatically, to avoid superfluous line, they should be filtered out
         /// It's the list of "property_sheets"/"unlockable_property_sheets.prop" entries in a ".&lt;platform&gt;.proj_options"
         /// </summary>
-        public ICollection<string> PropertySheets2 { get; set; }
+        public List<string> PropertySheets2 { get; set; }
 
         /// <summary>
         /// Specific property setting for Visual Studio "vcxproj" files

@@ -25,6 +25,14 @@ namespace ProjectGenerator.Independent
             XCodeSettings = new XCodeSettings();
         }
 
+        /// <summary>
+        /// For reading a target back from JSON; the properties are then set one by one.
+        /// </summary>
+        public Target()
+            : base(null)
+        {
+        }
+
         public String Name
         {
             // Uses the same "config|platform" key form as SolutionProjectSettingDict.
