@@ -886,7 +886,7 @@ namespace ProjectGenerator
 
                 foreach (var import in imports.Where(a => String.Compare(Path.GetExtension(a), ".unity", true) != 0))
                 {
-                    if ((File.GetAttributes(import) & FileAttributes.ReadOnly) == 0)
+                    if (exported.source == null && (File.GetAttributes(import) & FileAttributes.ReadOnly) == 0)
                     {
                         exported.source = import;
                         break;

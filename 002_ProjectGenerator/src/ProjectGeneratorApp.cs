@@ -870,7 +870,7 @@ namespace ProjectGenerator
                     P4RecordSet ret = null;
                     if (changelist != null)
                     {
-                        log.ErrorCtx(LOG_CTX, "Reopening {0} in CL {1}", depotFilename, changelist.Number);
+                        log.MessageCtx(LOG_CTX, "Reopening {0} in CL {1}", depotFilename, changelist.Number);
                         if (reopen)
                         {
                             p4.Run("reopen", forceVerbose, new string[] { "-c", changelist.Number.ToString(), depotFilename });

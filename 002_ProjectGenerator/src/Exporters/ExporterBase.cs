@@ -529,6 +529,7 @@ namespace ProjectGenerator.Exporters
 
             try
             {
+                Directory.CreateDirectory(unityFileDir);
                 // Write goes through TemporaryStream so that FileWasUpdated can report whether the
                 // content changed. The per-file prologue and epilogue wrap each include so that
                 // state can be reset between merged sources.

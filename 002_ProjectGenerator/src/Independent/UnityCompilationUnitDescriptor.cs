@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 
 namespace ProjectGenerator.Independent
@@ -14,9 +15,22 @@ namespace ProjectGenerator.Independent
         {
             this.Regex = regex;
             this.Ltcg = ltcg;
+            this.pattern = regex.ToString();
+            this.options = regex.Options;
         }
 
-        [field: CopyNotClone] 
+        // A Regex is not serializable on every runtime, so a deep copy keeps its pattern and
+        // options and builds the Regex again.
+        private readonly String pattern;
+        private readonly RegexOptions options;
+
+        [OnDeserialized]
+        private void RebuildRegex(StreamingContext context)
+        {
+            this.Regex = new Regex(pattern, options);
+        }
+
+        [field: CopyNotClone, NonSerialized] 
         public Regex Regex { get; private set; }
 
         public Boolean Ltcg { get; private set; }
