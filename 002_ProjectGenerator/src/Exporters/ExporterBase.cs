@@ -472,7 +472,7 @@ namespace ProjectGenerator.Exporters
 
         public void DesignateUnity()
         {
-            if (Unity && IsProjectValid())
+            if (Unity && IsProjectValid() && Project.Unity.Enabled)
             {
                 // For each directory / file in the project - convert to a CU
                 foreach (var dir in Project.Directories)
