@@ -1122,7 +1122,7 @@ namespace ProjectGenerator
                 }
                 if (!found)
                 {
-                    log.ErrorCtx(LOG_CTX, "Filename {0} was expected to be exported but was not.", preFile);
+                    log.ErrorCtx(LOG_CTX, "Filename {0} was expected to be exported but was not.", preFile.fileName);
                 }
             }
             foreach (ExportedFile postFile in projGen.ExportedFilenames)

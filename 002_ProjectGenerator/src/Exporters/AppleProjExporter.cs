@@ -532,7 +532,7 @@ namespace ProjectGenerator.Exporters
             if (this.GetProjectType() == ProjectType.StandardValues.Util)
             {
                 // We don't support utility projects so generate a dummy cpp file to fool compile.
-                string act_path = String.Format("{0}\\{1}", GetPlatformDirectory(), "link_helper.cpp");
+                string act_path = System.IO.Path.Combine(GetPlatformDirectory(), "link_helper.cpp");
                 ExportedFile currentFile = new ExportedFile(System.IO.Path.Combine(outputDirectory, act_path));
                 o_filenames.Add(currentFile);
             }
@@ -2758,7 +2758,7 @@ namespace ProjectGenerator.Exporters
             PopTableture();
             WriteLine(");");
             WriteLine("mainGroup = " + m_sProjectMainGroupIdentifier + ";");
-            WriteLine("productRefGroup = " + this.m_sProjectProductRefGroupIdentifier + " /* Products */;");
+            WriteLine("productRefGroup = " + m_defaultGroupIds["Products"] + " /* Products */;");
             WriteLine("projectDirPath = \"\";");
             this.WriteProjectReferences();
             WriteLine("projectRoot = \"\";");

@@ -55,8 +55,8 @@ namespace ProjectGenerator.Exporters
             // Unity is on. For project "core" the result is
             // <outputDirectory>\IOS_VS\core\core<MangledSuffixVcxProj>. This assigns the
             // outputDirectory field rather than a local.
-            outputDirectory = System.IO.Path.Combine(outputDirectory, (IOS_VS_EXPORT_DIRECTORY + "\\" + project.Name + ((this.Unity) ? ExporterBase.UNITY : System.String.Empty)));
-            return outputDirectory + "\\" + projectName;
+            outputDirectory = System.IO.Path.Combine(outputDirectory, (IOS_VS_EXPORT_DIRECTORY + System.IO.Path.DirectorySeparatorChar + project.Name + ((this.Unity) ? ExporterBase.UNITY : System.String.Empty)));
+            return outputDirectory + System.IO.Path.DirectorySeparatorChar + projectName;
         }
 
         protected override String GetFiltersFilename(Project project)
@@ -262,8 +262,9 @@ namespace ProjectGenerator.Exporters
                 case (ProjectGenerator.Independent.ProjectType.StandardValues.Util):
                     return (new KeyValuePair<String, String>(cfgTypeKeyElem, "Utility"));
                 case (ProjectGenerator.Independent.ProjectType.StandardValues.Exe):
+                case (ProjectGenerator.Independent.ProjectType.StandardValues.App):
                 case (ProjectGenerator.Independent.ProjectType.StandardValues.Lib):
-                    // Exe and Lib are both emitted as Makefile projects, matching the NMake
+                    // Exe, App and Lib are all emitted as Makefile projects, matching the NMake
                     // command lines written per target. Other types log an error and give a null
                     // value.
                     return (new KeyValuePair<String, String>(cfgTypeKeyElem, "Makefile"));
@@ -1015,7 +1016,8 @@ namespace ProjectGenerator.Exporters
                     }
                 }
                 else if (target.ProjectType.Standard == ProjectGenerator.Independent.ProjectType.StandardValues.Lib ||
-                         target.ProjectType.Standard == ProjectGenerator.Independent.ProjectType.StandardValues.Exe)
+                         target.ProjectType.Standard == ProjectGenerator.Independent.ProjectType.StandardValues.Exe ||
+                         target.ProjectType.Standard == ProjectGenerator.Independent.ProjectType.StandardValues.App)
                 {
                     // Checks compare against the empty string only, so a null field passes the
                     // test and reaches ToString.
@@ -1057,7 +1059,7 @@ namespace ProjectGenerator.Exporters
         private string AddIOSVSDirectoryToPath(string _path)
         {
             String path = _path;
-            String[] dirs = path.Split('\\');
+            String[] dirs = path.Split(System.IO.Path.DirectorySeparatorChar);
             path = String.Empty;
             // Keeps every path segment but the last, then inserts the IOS_VS folder. The last
             // segment is used twice, as folder and file name, to match the layout made by
@@ -1067,12 +1069,12 @@ namespace ProjectGenerator.Exporters
             foreach (String dir in dirs.Take(dirs.Count() - 1))
             {
                 path += dir;
-                path += "\\";
+                path += System.IO.Path.DirectorySeparatorChar;
             }
 
-            path += (IOS_VS_EXPORT_DIRECTORY + "\\"
+            path += (IOS_VS_EXPORT_DIRECTORY + System.IO.Path.DirectorySeparatorChar
                 + dirs.Last() + ((Unity) ? ExporterBase.UNITY : "")
-                + "\\" + dirs.Last());
+                + System.IO.Path.DirectorySeparatorChar + dirs.Last());
 
             return (path);
         }

@@ -128,9 +128,14 @@ namespace ProjectGenerator.Exporters
                 string targetFilePath = Path.GetFullPath(plistFilename);
 
                 fileNames.Add(new ExportedFile(targetFilePath));
+
+                foreach (Target makeTarget in Project.Targets.Where(t => IsTargetToBeExported(t)))
+                {
+                    fileNames.Add(new ExportedFile(GetIOSVSMakeFilePath(makeTarget.Config)));
+                }
             }
 
-            if (target.ProjectType.Standard == ProjectType.StandardValues.Exe && target.XCodeSettings.IOSAppIconFolder != String.Empty)
+            if ((target.ProjectType.Standard == ProjectType.StandardValues.Exe || target.ProjectType.Standard == ProjectType.StandardValues.App) && target.XCodeSettings.IOSAppIconFolder != String.Empty)
             {
                 fileNames.Add(new ExportedFile(GetIOSVSProjIconPath()));
             }
@@ -196,7 +201,7 @@ namespace ProjectGenerator.Exporters
                 {
                     ProjectDirectory platformFolder = new ProjectDirectory(IOSVS_PLATFORM_DIRECTORY, true);
 
-                    if (target.ProjectType.Standard == ProjectType.StandardValues.Exe)
+                    if (target.ProjectType.Standard == ProjectType.StandardValues.Exe || target.ProjectType.Standard == ProjectType.StandardValues.App)
                     {
                         // Only the icon's file name is added to the tree. It matches the icon that
                         // CreateIOSVSProject copies beside the project.
@@ -311,14 +316,14 @@ namespace ProjectGenerator.Exporters
             Target target = GetFirstTargetForPlatform(Platform.IOS);
             if (target.ProjectType.Standard != ProjectType.StandardValues.Util)
             {
-                GenerateIOSVSMakeCommands();
+                GenerateIOSVSMakeCommands(o_filenamesExported);
 
                 // Make commands are set on the targets before the Visual Studio project is written
                 // below, because that exporter reads them from target.Settings.Make.
                 CreateIOSVSPLists(o_filenamesExported);
             }
 
-            if (target.ProjectType.Standard == ProjectType.StandardValues.Exe)
+            if (target.ProjectType.Standard == ProjectType.StandardValues.Exe || target.ProjectType.Standard == ProjectType.StandardValues.App)
             {
                 String iconFolder = target.XCodeSettings.IOSAppIconFolder;
 
@@ -375,13 +380,13 @@ namespace ProjectGenerator.Exporters
             // under the output directory. The name is shared by all targets with the same
             // configuration.
             String makeFilename = String.Format("{0}\\{1}\\{2}{3}_{4}{5}", GetPlatformDirectory(), GetProjectName(), GetPlatformDirectory(), GetVSVersionString(), _config, XCODE_MAKEFILE_EXTENSION);
-            return Path.Combine(outputDirectory, makeFilename);
+            return Path.Combine(outputDirectory, makeFilename.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         private String GetIOSVSProjIconPath()
         {
             String filename = String.Format("{0}\\{1}\\{2}", GetPlatformDirectory(), GetProjectName(), IOSVS_APP_ICON_FILENAME);
-            return Path.Combine(outputDirectory, filename);
+            return Path.Combine(outputDirectory, filename.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         private String GetVSVersionString()
@@ -416,13 +421,13 @@ namespace ProjectGenerator.Exporters
             // The Unity suffix follows only the constructor flag, not Project.Unity.Enabled. The
             // file name is therefore the same whether or not the Unity transform ran.
             String project_filename = String.Format("{0}\\{1}\\{2}_{3}{4}{5}", GetPlatformDirectory(), GetProjectName(), Project.Name, GetVSVersionString(), (Unity == true ? UNITY : String.Empty), IOSVS_VSXPROJ_EXTENSION);
-            return Path.Combine(outputDirectory, project_filename);
+            return Path.Combine(outputDirectory, project_filename.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         private String GetIOSVSProjFilterFilePath()
         {
             String filterProjectFilename = String.Format("{0}\\{1}\\{2}_{3}{4}{5}", GetPlatformDirectory(), GetProjectName(), Project.Name, GetVSVersionString(), (Unity == true ? UNITY : String.Empty), IOSVS_VSXPROJ_FILTERS_EXTENSION);
-            return Path.Combine(outputDirectory, filterProjectFilename);
+            return Path.Combine(outputDirectory, filterProjectFilename.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         private String GetIOSVSProjPropertyFilePath()
@@ -431,7 +436,7 @@ namespace ProjectGenerator.Exporters
             // Unity suffix.
             string propertyFilename = String.Format("{0}\\{1}\\{2}", GetPlatformDirectory(), GetProjectName(), Project.Name + IOSVS_VSXPROJ_PROPERTIES_EXTENSION);
 
-            return Path.Combine(outputDirectory, propertyFilename);
+            return Path.Combine(outputDirectory, propertyFilename.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         private void CreatePlatformDirectory()
@@ -521,7 +526,7 @@ namespace ProjectGenerator.Exporters
             return false;
         }
 
-        private void GenerateIOSVSMakeCommands()
+        private void GenerateIOSVSMakeCommands(ICollection<ExportedFile> o_filenamesExported)
         {
             foreach (Target target in Project.Targets.Where(t => IsTargetToBeExported(t)))
             {
@@ -542,6 +547,11 @@ namespace ProjectGenerator.Exporters
                 target.Settings.Make.BuildCommandLine = buildCommand;
                 target.Settings.Make.ReBuildCommandLine = rebuildCommand;
                 target.Settings.Make.CleanCommandLine = cleanCommand;
+
+                // The make file itself is written by an exporter of its own, as one exporter
+                // builds its entries only once.
+                new IOSVSMakeFileExporter(Log, target, Unity, Project.RootDirectory, Project.Name, iosvsLibOutputDirectory, _visualStudioExporterType, iosvsMakeFile).Export(iosvsMakeFile);
+                o_filenamesExported.Add(new ExportedFile(iosvsMakeFile));
             }
         }
 

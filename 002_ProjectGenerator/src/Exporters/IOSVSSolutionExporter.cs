@@ -141,7 +141,7 @@ namespace ProjectGenerator.Exporters
                 Unity ? UNITY : "",
                 IOSVS_VSSLN_EXTENSION);
 
-            return Path.Combine(outputDirectory, projectFilename);
+            return Path.Combine(outputDirectory, projectFilename.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         private void ConvertSolutionForIOSVSExport()
@@ -180,19 +180,19 @@ namespace ProjectGenerator.Exporters
             string convertedPath = _path;
 
             // Splits on backslashes only, so the path must already use '\\' separators.
-            string[] splitPath = convertedPath.Split('\\');
+            string[] splitPath = convertedPath.Split(Path.DirectorySeparatorChar);
             convertedPath = String.Empty;
             // Keeps every segment except the last one, which is taken as the project name.
             foreach (var stringSection in splitPath.Take(splitPath.Count() - 1))
             {
                 convertedPath += stringSection;
-                convertedPath += "\\";
+                convertedPath += Path.DirectorySeparatorChar;
             }
 
             // Example: "src\\Game" becomes "src\\IOS_VS\\Game\\Game", or
             // "src\\IOS_VS\\Game<UNITY>\\Game" with Unity. A path with no backslash becomes
             // "IOS_VS\\Game\\Game".
-            convertedPath += IOSVS_PLATFORM_DIRECTORY + "\\" + splitPath.Last() + (Unity ? UNITY : "") + "\\" + splitPath.Last();
+            convertedPath += IOSVS_PLATFORM_DIRECTORY + Path.DirectorySeparatorChar + splitPath.Last() + (Unity ? UNITY : "") + Path.DirectorySeparatorChar + splitPath.Last();
 
             return convertedPath;
         }

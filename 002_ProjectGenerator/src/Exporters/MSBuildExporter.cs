@@ -217,12 +217,21 @@ namespace ProjectGenerator.Exporters
 
         private static string Condition(Target target)
         {
-            return target == null ? null : String.Format("'$(Configuration)|$(Platform)'=='{0}'", target.Name);
+            return target == null ? null : String.Format("'$(Configuration)|$(Platform)'=='{0}|{1}'", target.Config, PlatformName(target.Platform));
         }
 
         private static string Condition(Platform platform)
         {
-            return platform == Platform.All ? null : String.Format("'$(Platform)'=='{0}'", platform.EnumToString());
+            return platform == Platform.All ? null : String.Format("'$(Platform)'=='{0}'", PlatformName(platform));
+        }
+
+        /// <summary>
+        /// The platform as the project files name it; the iOS projects declare their
+        /// configurations under the Win64 platform.
+        /// </summary>
+        private static string PlatformName(Platform platform)
+        {
+            return (platform == Platform.IOS ? Platform.Win64 : platform).EnumToString();
         }
 
         private static XmlElement CreateElement(XmlDocument doc, string name, string condition)

@@ -100,8 +100,8 @@ namespace ProjectGenerator.Exporters
         #region Controller Functions
 
         /// <summary>
-        /// Infers the language when the project leaves it as None. Cs builds a csproj, while Cpp
-        /// and Fx both build a vcxproj. An invalid project is skipped and still reports success.
+        /// Infers the language when the project leaves it as None. Cs builds a csproj, while Cpp,
+        /// ObjC (the iOS projects) and Fx build a vcxproj. An invalid project is skipped and still reports success.
         /// </summary>
         public bool Export(ICollection<ExportedFile> filenamesExported, bool verify = false)
         {
@@ -124,7 +124,7 @@ namespace ProjectGenerator.Exporters
                 {
                     result = ExportCsProj(filenamesExported, verify);
                 }
-                else if (Language == Language.Cpp)
+                else if (Language == Language.Cpp || Language == Language.ObjC)
                 {
                     result = ExportVcxProj(filenamesExported, verify);
                 }
