@@ -332,6 +332,8 @@ namespace ProjectGenerator
 
                     if (doingProject)
                     {
+                        // Each task names its thread, and a thread is named only once, so every
+                        // task here runs on a thread of its own (LongRunning).
                         var task = new Task(() =>
                         {
                             Thread.CurrentThread.Name = "CheckProjectMakefile " + use.name;
@@ -354,7 +356,7 @@ namespace ProjectGenerator
                                     }
                                 });
                             }
-                        });
+                        }, TaskCreationOptions.LongRunning);
 
                         // The task is added to projectTasks before AddTask schedules it. If it
                         // were added after, it could complete first, its OnComplete removal would
@@ -418,7 +420,7 @@ namespace ProjectGenerator
                         log.DebugCtx(LOG_CTX, "Check {0}", fileInfo.fileName);
                         
                         CheckProjectMakefile(fileInfo, tasker, ignorePrune);
-                    });
+                    }, TaskCreationOptions.LongRunning);
 
                     tasker.AddTask(checkTask, fileInfo.fileName); // We don't need to do anything after this one so just run it
                 }
@@ -983,7 +985,7 @@ namespace ProjectGenerator
                                 status.status = ProjectStatus.Status.Loaded;
                             }
                         }
-                    });
+                    }, TaskCreationOptions.LongRunning);
 
                     // Marking this project ReIssue with the new task means other projects that
                     // depend on it wait for its deferred export, not for the finished check task.
@@ -1027,7 +1029,7 @@ namespace ProjectGenerator
                     }
 
                     ExportMakefile(sln, projGen);
-                });
+                }, TaskCreationOptions.LongRunning);
             }
 
             return exportTask;

@@ -65,16 +65,17 @@ namespace Tests.ProjectGenerator
             using (var ws = new Workspace())
             {
                 WriteTree(ws);
-                Assert.Equal(0, ws.Run("-fastbuild").ExitCode);
+                var first = ws.Run("-fastbuild");
+                Assert.True(first.ExitCode == 0, first.ToString());
                 var forced = ws.Run("-fastbuild", "-force", "lib");
                 Assert.Contains("Generated " + ws.Full("lib/mylib.makefile"), forced.Output);
                 Assert.DoesNotContain("Generated " + ws.Full("exe/myexe.makefile"), forced.Output);
 
                 var clean = ws.Run("-fastbuild", "-clean");
                 Assert.Contains("Cleaned 1 slndef and 2 makefiles", clean.Output);
-                Assert.False(ws.Exists("lib/mylib_2019.vcxproj"));
-                Assert.False(ws.Exists("mysln_2019.sln"));
-                Assert.False(ws.Exists("objects/cache/lib_mylib.makefile.cache"));
+                Assert.False(ws.Exists("lib/mylib_2019.vcxproj"), clean.ToString());
+                Assert.False(ws.Exists("mysln_2019.sln"), clean.ToString());
+                Assert.False(ws.Exists("objects/cache/lib_mylib.makefile.cache"), clean.ToString());
                 Assert.True(ws.Exists("lib/mylib.guid"));
 
                 ws.Write("lib/missing.makefile", "Project missing\nFiles {\n    nothere.cpp\n}\n");
