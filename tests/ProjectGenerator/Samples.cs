@@ -5,6 +5,19 @@ namespace Tests.ProjectGenerator
     /// </summary>
     static class Samples
     {
+        /// <summary>
+        /// A PNG of one colour, width by height pixels.
+        /// </summary>
+        public static void Png(Workspace ws, string relative, int width, int height)
+        {
+            var path = ws.Full(relative);
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            using (var bitmap = new System.Drawing.Bitmap(width, height))
+            {
+                bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            }
+        }
+
         public const string Win64 = "NewPlatform Win64 {\n    Config Debug\n    Config Release\n}\n";
 
         public static string Suite(string exporters, string platforms = Win64, string rest = "")
