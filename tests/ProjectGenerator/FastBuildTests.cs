@@ -15,7 +15,7 @@ namespace Tests.ProjectGenerator
         /// The sample under a Directory.Build.props naming the code branch and a projgen.config
         /// naming the build suite, with the projects' guid files in place.
         /// </summary>
-        public static void WriteTree(Workspace ws)
+        internal static void WriteTree(Workspace ws)
         {
             Samples.Write(ws, Samples.Suite("VS2019 VS2019_SLN"));
             ws.Write("Directory.Build.props", "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n  <PropertyGroup>\n" +

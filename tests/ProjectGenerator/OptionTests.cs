@@ -63,6 +63,21 @@ namespace Tests.ProjectGenerator
         }
 
         [Fact]
+        public void VerifyFailsAnExportWhoseOutputIsMissing()
+        {
+            using (var ws = new Workspace())
+            {
+                // An Android application with no icon set lists launcher icons that are never written.
+                Samples.Write(ws, Samples.Suite("ANDROID", "NewPlatform Android {\n    Config Debug\n}\n"));
+                ws.Write("exe/myexe.makefile", ws.Read("exe/myexe.makefile").Replace("ProjectType Exe", "ProjectType Application"));
+                Assert.DoesNotContain("Generation Failed", ws.Run("suite.build", "exe/myexe.makefile").Output);
+                var verified = ws.Run("-verify", "suite.build", "exe/myexe.makefile");
+                Assert.Equal(1, verified.ExitCode);
+                Assert.Contains(ws.Full("exe/myexe.makefile") + " : ERROR Generation Failed", verified.Output);
+            }
+        }
+
+        [Fact]
         public void MistakesInTheCommandLineFailTheRun()
         {
             using (var ws = new Workspace())
