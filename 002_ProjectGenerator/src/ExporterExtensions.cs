@@ -262,6 +262,10 @@ namespace ProjectGenerator
                     }
                 }
             }
+            if (exporterType == null)
+            {
+                return null;
+            }
             List<Object> parameters = new List<Object>();
             // Now construct with the parameters listed
             foreach (var constructor in exporterType.exporter.GetConstructors(BindingFlags.Public | BindingFlags.Instance))

@@ -326,6 +326,7 @@ namespace ProjectGenerator
         }
         private class ConditionScope : IPoppableScope
         {
+            public String EnclosingConditions;
         }
         private class ExportersScope : IPoppableScope
         {
@@ -2924,7 +2925,7 @@ namespace ProjectGenerator
                         }
                         else if (lastScope is ConditionScope)
                         {
-                            conditions = string.Empty;
+                            conditions = ((ConditionScope)lastScope).EnclosingConditions;
                             PopScope(scopeStack);
                         }
                         else if (lastScope is ExporterRulesScope)
@@ -3610,7 +3611,7 @@ namespace ProjectGenerator
                 }
                 else if (lastScope is ConditionScope)
                 {
-                    conditions = String.Empty;
+                    conditions = ((ConditionScope)lastScope).EnclosingConditions;
                     PopScope(scopeStack);
                 }
                 else if (lastScope is ExporterRulesScope)
@@ -5224,10 +5225,8 @@ namespace ProjectGenerator
 
                     if (tempcondition != null)
                     {
-                        PushScope(new ConditionScope(), scopeStack);
-                        // Condition text accumulates across nested Condition scopes without a
-                        // separator, and it is cleared completely when the innermost scope closes.
-                        conditions += tempcondition;
+                        PushScope(new ConditionScope() { EnclosingConditions = conditions }, scopeStack);
+                        conditions = (conditions == String.Empty) ? tempcondition : conditions + " && " + tempcondition;
                         return true;
                     }
                 }

@@ -77,7 +77,7 @@ namespace ProjectGenerator
                         else
                         {
                             importedOk = false;
-                            Log.Warning("Makefile {0}: Import failed.", makefile);
+                            Log.Warning("Makefile {0}: Import failed.", makefileFilename);
                         }
                         ++importedCounter;
                     }

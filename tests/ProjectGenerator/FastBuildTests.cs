@@ -78,6 +78,13 @@ namespace Tests.ProjectGenerator
                 Assert.False(ws.Exists("objects/cache/lib_mylib.makefile.cache"), clean.ToString());
                 Assert.True(ws.Exists("lib/mylib.guid"));
 
+                // With no guid files yet, the solution loads before the projects create them.
+                File.Delete(ws.Full("lib/mylib.guid"));
+                File.Delete(ws.Full("exe/myexe.guid"));
+                ws.Run("-fastbuild");
+                string libGuid = ws.Read("lib/mylib.guid").Trim();
+                Assert.Contains("\t\t{" + libGuid + "} = {" + libGuid + "}", ws.Read("mysln_2019.sln"));
+
                 ws.Write("lib/missing.makefile", "Project missing\nFiles {\n    nothere.cpp\n}\n");
                 var missing = ws.Run("-fastbuild", "lib/missing.makefile");
                 Assert.Equal(1, missing.ExitCode);

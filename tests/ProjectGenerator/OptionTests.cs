@@ -52,6 +52,11 @@ namespace Tests.ProjectGenerator
             using (var ws = new Workspace())
             {
                 Samples.Write(ws, Samples.Suite("VS2019 VS2019_SLN"));
+                Assert.Equal(0, ws.Run("suite.build", "lib/mylib.makefile").ExitCode);
+                var fallback = ws.Run("-mangle", "_x", "suite.build", "exe/myexe.makefile");
+                Assert.Contains("Using non mangled library path " + ws.Full("lib/mylib_2019.vcxproj"), fallback.Output);
+                Assert.Contains("../lib/mylib_2019.vcxproj", ws.Read("exe/myexe_2019_x.vcxproj"));
+
                 var run = ws.Run("-mangle", "_x", "-verify", "-jsondebug", "-verbose", "-nopopups", "suite.build", "lib/mylib.makefile", "exe/myexe.makefile", "mysln.slndef");
                 Assert.True(run.ExitCode == 0, run.ToString());
                 Assert.True(ws.Exists("lib/mylib_2019_x.vcxproj"));

@@ -66,6 +66,8 @@ namespace Tests.ProjectGenerator
                     "    Settings.Compiler.PreprocessorDefinitions[Config == Debug && Platform == x64] += 'AND'\n" +
                     "    Settings.Compiler.PreprocessorDefinitions[Config == Debug || Config == Profile] += 'OR'\n" +
                     "    Condition [Config == Release] {\n        Settings.Compiler.PreprocessorDefinitions += 'COND'\n    }\n" +
+                    "    Condition [Config != Profile] {\n        Condition [Config == Debug] {\n            Settings.Compiler.PreprocessorDefinitions += 'INNER'\n        }\n" +
+                    "        Settings.Compiler.PreprocessorDefinitions += 'OUTER'\n    }\n" +
                     "    Action Settings.Compiler.AdditionalOptions {\n        [Config == Profile] += '/PROFILE'\n        += '/ALL'\n    }\n}\n" +
                     "ExporterRules [Exporter == VS2019] {\n    Settings.Compiler.PreprocessorDefinitions += 'VS2019'\n}\n" +
                     "ExporterRules [Exporter == VS2017] {\n    Settings.Compiler.PreprocessorDefinitions += 'VS2017'\n}\n"));
@@ -77,8 +79,8 @@ namespace Tests.ProjectGenerator
                 var groups = XDocument.Load(ws.Full("r/r_2019.vcxproj")).Root.Elements(MSBuild + "ItemDefinitionGroup")
                     .Where(e => e.Attribute("Condition") != null)
                     .ToDictionary(e => Regex.Match((string)e.Attribute("Condition"), "=='(\\w+)").Groups[1].Value, e => e.Element(MSBuild + "ClCompile"));
-                Assert.Equal("BASE_X;EQ;AND;OR;VS2019;__VS2019;%(PreprocessorDefinitions)", groups["Debug"].Element(MSBuild + "PreprocessorDefinitions").Value);
-                Assert.Equal("BASE_X;NE;HASNOT;COND;VS2019;__VS2019;%(PreprocessorDefinitions)", groups["Release"].Element(MSBuild + "PreprocessorDefinitions").Value);
+                Assert.Equal("BASE_X;EQ;AND;OR;INNER;OUTER;VS2019;__VS2019;%(PreprocessorDefinitions)", groups["Debug"].Element(MSBuild + "PreprocessorDefinitions").Value);
+                Assert.Equal("BASE_X;NE;HASNOT;COND;OUTER;VS2019;__VS2019;%(PreprocessorDefinitions)", groups["Release"].Element(MSBuild + "PreprocessorDefinitions").Value);
                 Assert.Equal("BASE_X;NE;HAS;HASNOT;OR;VS2019;__VS2019;%(PreprocessorDefinitions)", groups["Profile"].Element(MSBuild + "PreprocessorDefinitions").Value);
                 Assert.Equal("Level4", groups["Debug"].Element(MSBuild + "WarningLevel").Value);
                 Assert.Equal("MaxSpeed", groups["Debug"].Element(MSBuild + "Optimization").Value);
@@ -124,15 +126,21 @@ namespace Tests.ProjectGenerator
         {
             using (var ws = new Workspace())
             {
-                ws.Write("suite.build", Samples.Suite("VS2019"));
+                ws.Write("suite.build", Samples.Suite("VS2017 VS2019 VS2019_SLN"));
+                ws.Write("tools.slndef", "Solution tools {\n    Solution_Configs {\n        Debug\n    }\n    Solution_Platforms {\n        x64\n    }\n    Projects {\n        tool cs/tool\n    }\n" +
+                    "    Project_Config_Rules {\n        ^([^:]+):([^:]+):([^:]+) = '(2)|(3)'\n    }\n    Build_Rules {\n        .* = 'true'\n    }\n}\n");
                 ws.Write("cs/tool.makefile", "Project tool\nProjectType Exe\nReferences {\n    System.Xml\n}\nFiles {\n    Program.cs\n}\n");
                 ws.Write("cs/Program.cs", "class P { static void Main() {} }\n");
                 ws.Write("env/envlib.makefile", "Project envlib\nEnvironment vars {\n    MY_NAME = 'hello'\n}\nFiles {\n    e.cpp\n}\n");
                 ws.Write("env/e.cpp", "");
-                var run = ws.Run("suite.build", "cs/tool.makefile", "env/envlib.makefile");
+                var run = ws.Run("suite.build", "cs/tool.makefile", "env/envlib.makefile", "tools.slndef");
                 Assert.True(run.ExitCode == 0, run.ToString());
+                var unchanged = ws.Run("suite.build", "cs/tool.makefile", "tools.slndef");
+                Assert.True(unchanged.ExitCode == 0, unchanged.ToString());
 
-                var csproj = XDocument.Load(ws.Full("cs/tool.csproj"));
+                Assert.Contains("\"tool\", \"cs/tool_2019.csproj\"", ws.Read("tools_2019.sln"));
+                Assert.True(ws.Exists("cs/tool_2017.csproj"));
+                var csproj = XDocument.Load(ws.Full("cs/tool_2019.csproj"));
                 Assert.Equal("Exe", csproj.Descendants(MSBuild + "OutputType").Single().Value);
                 Assert.Contains(csproj.Descendants(MSBuild + "Compile"), e => (string)e.Attribute("Include") == "Program.cs");
                 Assert.Contains(csproj.Descendants(MSBuild + "Reference"), e => (string)e.Attribute("Include") == "System.Xml");
@@ -163,6 +171,11 @@ namespace Tests.ProjectGenerator
                 var none = ws.Run("suite.build", "none/none.makefile");
                 Assert.Equal(1, none.ExitCode);
                 Assert.Contains("This is not a Project or Solution ( invalid makefile ) no files will be generated.", none.Output);
+
+                ws.Write("bad.build", Samples.Suite("VS2022 VS2019"));
+                var unknown = ws.Run("bad.build", "none/none.makefile");
+                Assert.Equal(1, unknown.ExitCode);
+                Assert.Contains("Exporter name VS2022 is not recognised in file bad.build", unknown.Output);
             }
         }
     }

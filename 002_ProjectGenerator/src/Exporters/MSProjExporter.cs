@@ -487,12 +487,11 @@ namespace ProjectGenerator.Exporters
         {
             String outputFilename = GetCsProjOutputFilename(project);
             XmlDocument doc = CreateCsProjXmlDoc(outputFilename, filenamesExported);
-            bool updated = false;
             ExportedFile exportedFile = new ExportedFile(outputFilename);
             using (MemoryStream stream = new MemoryStream())
             {
                 doc.Save(stream);
-                updated = Unescape(outputFilename, stream);
+                exportedFile.updated = Unescape(outputFilename, stream);
                 stream.Close();
             }
             bool result = true;
@@ -502,9 +501,7 @@ namespace ProjectGenerator.Exporters
                 result = Verify(outputFilename);
             }
 
-            // A C# project only counts as exported when its content actually changed. The vcxproj
-            // path adds the file regardless and records the changed flag instead.
-            if (result && updated)
+            if (result)
             {
                 filenamesExported.Add(exportedFile);
             }
@@ -544,7 +541,7 @@ namespace ProjectGenerator.Exporters
 
         private string GetCsProjOutputFilename(Project project)
         {
-            String outputFilename = project.Name + SuffixCsProj;
+            String outputFilename = project.Name + MangledSuffixCsProj;
             return Path.Combine(outputDirectory, outputFilename);
         }
 
@@ -725,7 +722,7 @@ namespace ProjectGenerator.Exporters
         {
             get
             {
-                return Unity ? "_" + VsVersion + UNITY + VS_FILETYPE_VCXPROJ : VsVersion + VS_FILETYPE_VCXPROJ;
+                return Unity ? "_" + VsVersion + UNITY + VS_FILETYPE_VCXPROJ : "_" + VsVersion + VS_FILETYPE_VCXPROJ;
             }
         }
         

@@ -385,6 +385,10 @@ namespace ProjectGenerator.Exporters
                     // written if all of them are filtered out.
                     foreach (SolutionProject depProj in slnProj.Dependencies.Where(n=>n.HasValidMapping()))
                     {
+                        if (String.IsNullOrEmpty(depProj.Guid))
+                        {
+                            solution.ReadProjectGuid(depProj);
+                        }
                         string dependentProjectGuid = depProj.Guid;
                         // The dependency line format repeats the same GUID on both sides.
                         string depProjectLine = String.Format("\t\t{{{0}}} = {{{1}}}", dependentProjectGuid, dependentProjectGuid);
