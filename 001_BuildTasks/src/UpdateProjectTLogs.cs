@@ -136,7 +136,7 @@ namespace BuildTasks
                     sw3.Append(local + "\r\n" + parser + "\r\n");
                 }
             }
-            Uri projUri = new Uri(ProjectDirectory);
+            Uri projUri = new Uri(ProjectDirectory.ToUpper());
             // detect any inputs that are no longer needed
             foreach (var line in customBuild)
             {

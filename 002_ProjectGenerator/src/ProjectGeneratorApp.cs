@@ -877,7 +877,7 @@ namespace ProjectGenerator
                         }
                         ret = p4.Run(action, forceVerbose, new string[] { "-c", changelist.Number.ToString(), depotFilename });
                     }
-                    else if (action == "add")
+                    else
                     {
                         ret = p4.Run(action, forceVerbose, depotFilename);
                     }

@@ -130,7 +130,7 @@ namespace Tests.BuildTasks
             Assert.Equal(new[] { "^" + first, "out1.vcxproj", "out2.vcxproj.filters", "^" + second, ProjGenCache.GetCacheName(second) }, write);
             Assert.StartsWith("^" + psc.ToUpper() + "\r\n", File.ReadAllText(customBuild));
             Assert.Equal(new[] { psc }, task.NewParserFiles);
-            Assert.Equal(new[] { "OLD.PSC" }, task.OldParserFiles.Select(Path.GetFileName));
+            Assert.Equal(new[] { "OLD.PSC" }, task.OldParserFiles);
         }
 
         [Fact]

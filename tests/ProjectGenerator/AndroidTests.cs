@@ -17,6 +17,7 @@ namespace Tests.ProjectGenerator
             {
                 Samples.Png(ws, "icons/mipmap-" + density + "/ic_launcher.png", 48, 48);
             }
+            Samples.Png(ws, "icons/mipmap-hdpi/ic_launcher_round.png", 48, 48);
         }
 
         [Fact]
@@ -27,6 +28,8 @@ namespace Tests.ProjectGenerator
                 WriteAndroid(ws);
                 var run = ws.Run("suite.build", "lib/mylib.makefile", "exe/myexe.makefile");
                 Assert.True(run.ExitCode == 0, run.ToString());
+                var again = ws.Run("suite.build", "lib/mylib.makefile", "exe/myexe.makefile");
+                Assert.True(again.ExitCode == 0, again.ToString());
 
                 string cmake = ws.Read("lib/Android/mylib.cmake");
                 Assert.Contains("add_library(mylib STATIC ${mylib_src_files})", cmake);
@@ -38,6 +41,7 @@ namespace Tests.ProjectGenerator
                 string lists = ws.Read(app + "app/CMakeLists.txt");
                 Assert.Contains("add_library(myexe SHARED ${myexe_src_files})", lists);
                 Assert.Contains("\"../../../../lib/Android/\"", lists);
+                Assert.Contains("target_include_directories(myexe PUBLIC \n\t${CMAKE_CURRENT_LIST_DIR}/../../../../lib\n", lists.Replace("\r", ""));
                 Assert.Contains("include ':app'", ws.Read(app + "settings.gradle"));
                 Assert.Contains("classpath 'com.android.tools.build:gradle:3.2.1'", ws.Read(app + "build.gradle"));
                 Assert.Contains("package=\"com.dalmerex.myexe\"", ws.Read(app + "app/src/main/AndroidManifest.xml"));

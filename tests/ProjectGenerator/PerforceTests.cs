@@ -71,9 +71,10 @@ namespace Tests.ProjectGenerator
                 File.Delete(Path.Combine(ws.Server, "server.xml"));
                 File.SetAttributes(ws.Full("lib/mylib_2019.vcxproj"), FileAttributes.Normal);
                 ws.Write("lib/mylib_2019.vcxproj", "<Project />");
-                run = ws.Run("-scm_disable_preedit", "suite.build", "lib/mylib.makefile");
+                run = ws.Run("-scm_disable_preedit", "-scm_disable_batch", "suite.build", "lib/mylib.makefile");
                 Assert.True(run.ExitCode == 0, run.ToString());
                 Assert.Equal("Edit 0", Opened(ws)["//depot/lib/mylib_2019.vcxproj"]);
+                Assert.False(Opened(ws).ContainsKey("//depot/lib/mylib_2019.vcxproj.filters"));
             }
         }
 

@@ -49,6 +49,8 @@ namespace Tests.ProjectGenerator
                 string pbxproj = ws.Read("app/IOS/myapp.xcodeproj/project.pbxproj");
                 AssertConsistent(pbxproj);
                 AssertConsistent(ws.Read("lib/IOS/mylib.xcodeproj/project.pbxproj"));
+                Assert.DoesNotContain("INVALID", ws.Read("lib/IOS/mylib.xcodeproj/project.pbxproj"));
+                Assert.Contains("path = ../../lib/IOS/mylib.xcodeproj;", pbxproj);
                 Assert.Contains("isa = PBXNativeTarget;", pbxproj);
                 Assert.Contains("/* main.cpp in Sources */", pbxproj);
                 Assert.Contains("/* libmylib.a in Frameworks */", pbxproj);

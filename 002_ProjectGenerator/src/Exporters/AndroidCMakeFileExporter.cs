@@ -444,14 +444,15 @@ namespace ProjectGenerator.Exporters
                         String fixedInclude = SubstPathWithEnvironment(path);
                         Match mEnv = rxEnv.Match(fixedInclude);
                         // Only a $(VAR) at the very start becomes a CMake environment reference;
-                        // any other path is taken relative to the parent of this file's directory.
+                        // any other path is taken from the makefile's directory and made relative
+                        // to this file.
                         if (mEnv.Success && mEnv.Groups.Count >= 2 && mEnv.Index == 0)
                         {
                             fixedInclude = fixedInclude.Replace(mEnv.ToString(), "$ENV{" + mEnv.Groups[1].ToString() + "}");
                         }
                         else
                         {
-                            fixedInclude = "${CMAKE_CURRENT_LIST_DIR}/../" + fixedInclude;
+                            fixedInclude = "${CMAKE_CURRENT_LIST_DIR}/" + makeFileUri.MakeRelativeUri(new Uri(Path.GetFullPath(Path.Combine(this._project.RootDirectory, fixedInclude))));
                         }
                         fixedInclude = fixedInclude.Replace('\\', '/');
                         this.WriteLine(fixedInclude);

@@ -461,8 +461,7 @@ namespace ProjectGenerator.Exporters
 
             string iconResourceDirectory = GetIconResourcesDirectory();
 
-            // Copies with overwrite disabled, so an icon already at the destination makes CopyTo
-            // throw, and so does a missing source folder.
+            // Icons already at the destination are overwritten; a missing source folder throws.
             AndroidProjExporter.DirectoryCopy(Path.GetFullPath(Path.Combine(this.outputDirectory, directory)), iconResourceDirectory, true);
         }
 
@@ -642,9 +641,7 @@ namespace ProjectGenerator.Exporters
             foreach (FileInfo file in files)
             {
                 string temppath = Path.Combine(destDirName, file.Name);
-                // Copied files are not overwritten; an existing destination file throws an
-                // IOException.
-                FileInfo destInfo = file.CopyTo(temppath, false);
+                FileInfo destInfo = file.CopyTo(temppath, true);
 
                 // If the copied file is read only, remove the read only attribute.
                 if ((destInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)

@@ -1511,7 +1511,7 @@ namespace ProjectGenerator.Exporters
                     String fullPath = String.Format("{0}\\{1}", System.IO.Path.GetFullPath(System.Environment.ExpandEnvironmentVariables(mybase)), additionalDependency);
                     if (System.IO.File.Exists(fullPath))
                     {
-                        string relativePath = ExporterBase.EvaluateRelativePath(outputDirectory + "\\" + this.GetPlatformDirectory(), fullPath);
+                        string relativePath = ExporterBase.EvaluateRelativePath(Path.Combine(outputDirectory, this.GetPlatformDirectory()), fullPath);
                         relativePath = relativePath.Replace('\\', '/');
                         
                         // The path is made relative to the platform directory that holds the
@@ -1572,7 +1572,7 @@ namespace ProjectGenerator.Exporters
                     continue;
                 }
 
-                String fixedbase = ExporterBase.EvaluateRelativePath(outputDirectory + "\\" + this.GetPlatformDirectory(), fullPath);
+                String fixedbase = ExporterBase.EvaluateRelativePath(Path.Combine(outputDirectory, this.GetPlatformDirectory()), fullPath);
                 fixedbase = fixedbase.Replace('\\', '/');
 
                 String projectFileReferenceID = this.GenerateFileReferenceID(projectName);
@@ -1818,7 +1818,7 @@ namespace ProjectGenerator.Exporters
                         if(splits.Count() > 1)
                         {
                             String absval = System.IO.Path.GetFullPath(System.Environment.ExpandEnvironmentVariables(framework));
-                            act_path = ExporterBase.EvaluateRelativePath(outputDirectory + "\\" + this.GetPlatformDirectory(), absval);
+                            act_path = ExporterBase.EvaluateRelativePath(Path.Combine(outputDirectory, this.GetPlatformDirectory()), absval);
                             act_path = act_path.Replace('\\', '/');
 
                             sourceTree = "SOURCE_ROOT";
@@ -2614,7 +2614,7 @@ namespace ProjectGenerator.Exporters
             {
                 String fullPath = m_projectFilePaths[projectFileReferenceKeyValue.Key];
 
-                String fullyQualifiedRelativePath = ExporterBase.EvaluateRelativePath(outputDirectory + "\\" + this.GetPlatformDirectory(), fullPath);
+                String fullyQualifiedRelativePath = ExporterBase.EvaluateRelativePath(Path.Combine(outputDirectory, this.GetPlatformDirectory()), fullPath);
                 fullyQualifiedRelativePath = fullyQualifiedRelativePath.Replace('\\', '/');
 
                 WriteLine(projectFileReferenceKeyValue.Value + " /* " + projectFileReferenceKeyValue.Key + " */ = {isa = PBXFileReference; lastKnownFileType = \"wrapper.pb-project\"; name = " + projectFileReferenceKeyValue.Key + "; path = " + fullyQualifiedRelativePath + "; sourceTree = \"<group>\"; };");
@@ -3684,7 +3684,7 @@ namespace ProjectGenerator.Exporters
             }
 
             PushTableture(1);
-            WriteLine(m_sBuildFileProjectLibHeaderId + " /* " + headerName + " in CopyFiles */ = {isa = PBXBuildFile; fileRef = " + m_sourceFileReferences.GetId(headerName) + " /* " + headerName + " */; };");
+            WriteLine(m_sBuildFileProjectLibHeaderId + " /* " + headerName + " in CopyFiles */ = {isa = PBXBuildFile; fileRef = " + m_sourceFileReferences.GetId(Path.Combine(Path.GetDirectoryName(Project.Path), headerName)) + " /* " + headerName + " */; };");
             PopTableture();
         }
 

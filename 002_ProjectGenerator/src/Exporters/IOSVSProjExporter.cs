@@ -541,16 +541,14 @@ namespace ProjectGenerator.Exporters
                 String buildCommand = String.Empty;
                 String rebuildCommand = String.Empty;
                 String cleanCommand = String.Empty;
-                // One make-file exporter is built per target, and its three command strings
-                // overwrite the target's make settings.
+                // One make-file exporter per target: its three command strings overwrite the
+                // target's make settings, then it writes the make file.
                 iosvsMakeFileExporter.GetMakeCommandStrings(ref buildCommand, ref rebuildCommand, ref cleanCommand);
                 target.Settings.Make.BuildCommandLine = buildCommand;
                 target.Settings.Make.ReBuildCommandLine = rebuildCommand;
                 target.Settings.Make.CleanCommandLine = cleanCommand;
 
-                // The make file itself is written by an exporter of its own, as one exporter
-                // builds its entries only once.
-                new IOSVSMakeFileExporter(Log, target, Unity, Project.RootDirectory, Project.Name, iosvsLibOutputDirectory, _visualStudioExporterType, iosvsMakeFile).Export(iosvsMakeFile);
+                iosvsMakeFileExporter.Export(iosvsMakeFile);
                 o_filenamesExported.Add(new ExportedFile(iosvsMakeFile));
             }
         }

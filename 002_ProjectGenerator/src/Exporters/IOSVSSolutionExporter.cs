@@ -179,7 +179,7 @@ namespace ProjectGenerator.Exporters
         {
             string convertedPath = _path;
 
-            // Splits on backslashes only, so the path must already use '\\' separators.
+            // Splits on the platform separator, so the path must already use it.
             string[] splitPath = convertedPath.Split(Path.DirectorySeparatorChar);
             convertedPath = String.Empty;
             // Keeps every segment except the last one, which is taken as the project name.
