@@ -61,12 +61,11 @@ namespace RSG.SourceControl.Perforce
         /// </summary>
         public bool Mapped { get; private set; }
         public String DepotFilename { get; private set; }
-        public String LocalFilename { get; private set; }
 
         public static FileMapping[] Create(P4 p4, String[] localFiles)
         {
             p4.LoadServer();
-            return localFiles.Select(f => new FileMapping { LocalFilename = f, DepotFilename = p4.ToDepot(f), Mapped = p4.ToDepot(f) != null }).ToArray();
+            return localFiles.Select(f => new FileMapping { DepotFilename = p4.ToDepot(f), Mapped = p4.ToDepot(f) != null }).ToArray();
         }
     }
 
@@ -74,7 +73,6 @@ namespace RSG.SourceControl.Perforce
     {
         public int Number { get; private set; }
         public ChangelistState Status { get; private set; }
-        public String Description { get; private set; }
 
         /// <summary>
         /// Opens an existing changelist; 0 is the client's default changelist.
@@ -93,7 +91,6 @@ namespace RSG.SourceControl.Perforce
                 throw new P4APIExceptions(String.Format("Change {0} unknown.", number));
             }
             Status = change.Status;
-            Description = change.Description;
         }
     }
 }

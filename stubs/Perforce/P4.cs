@@ -74,10 +74,6 @@ namespace RSG.SourceControl.Perforce
             }
             m_clientRoot = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             IsConnected = true;
-            if (Log.Enabled)
-            {
-                Console.WriteLine("P4: {0} connected to {1} as {2}@{3}", CallingProgram, Port, User, Client);
-            }
         }
 
         public void Dispose()
@@ -128,10 +124,6 @@ namespace RSG.SourceControl.Perforce
         public P4RecordSet Run(String command, bool verbose, params String[] args)
         {
             Server server = LoadServer();
-            if (verbose || Log.Enabled)
-            {
-                Console.WriteLine("P4: {0} {1}", command, String.Join(" ", args));
-            }
             P4RecordSet result = new P4RecordSet();
             List<String> files = new List<String>();
             String change = null;
@@ -176,7 +168,6 @@ namespace RSG.SourceControl.Perforce
                         if (opened != null)
                         {
                             opened.Change = changeNumber;
-                            AddRecord(result, opened);
                         }
                     }
                     break;
@@ -201,9 +192,6 @@ namespace RSG.SourceControl.Perforce
                         P4Record record = new P4Record();
                         record.Fields["change"] = c.Number.ToString();
                         record.Fields["desc"] = c.Description;
-                        record.Fields["user"] = c.User;
-                        record.Fields["client"] = c.Client;
-                        record.Fields["status"] = c.Status.ToString().ToLower();
                         result.Records.Add(record);
                     }
                     break;
@@ -268,7 +256,6 @@ namespace RSG.SourceControl.Perforce
             }
             opened = new OpenedFile { Depot = depot, Client = Client, User = User, Action = action, Change = change };
             server.Opened.Add(opened);
-            AddRecord(result, opened);
         }
 
         private OpenedFile Opened(Server server, P4RecordSet result, String file)
@@ -308,17 +295,6 @@ namespace RSG.SourceControl.Perforce
                 File.SetAttributes(local, File.GetAttributes(local) | FileAttributes.ReadOnly);
             }
             server.Opened.Remove(opened);
-            AddRecord(result, opened);
-        }
-
-        private void AddRecord(P4RecordSet result, OpenedFile opened)
-        {
-            P4Record record = new P4Record();
-            record.Fields["depotFile"] = opened.Depot;
-            record.Fields["clientFile"] = ToLocal(opened.Depot);
-            record.Fields["action"] = opened.Action.ToString().ToLower();
-            record.Fields["change"] = opened.Change == 0 ? "default" : opened.Change.ToString();
-            result.Records.Add(record);
         }
     }
 }

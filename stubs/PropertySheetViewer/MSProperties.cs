@@ -16,11 +16,6 @@ namespace PropertySheetViewer
         private readonly List<KeyValuePair<String, String>> m_properties = new List<KeyValuePair<String, String>>();
 
         /// <summary>
-        /// The file that was read.
-        /// </summary>
-        public String FileName { get; private set; }
-
-        /// <summary>
         /// Finds fileName in directory or its nearest parent, as MSBuild finds Directory.Build.props,
         /// and reads the properties of its PropertyGroups in order. $(Name) is replaced by a
         /// property read before it, by MSBuildThisFileDirectory (with its trailing separator) or
@@ -41,7 +36,7 @@ namespace PropertySheetViewer
 
         private static MSProperties Load(String path)
         {
-            MSProperties result = new MSProperties { FileName = path };
+            MSProperties result = new MSProperties();
             Dictionary<String, String> values = new Dictionary<String, String>(StringComparer.OrdinalIgnoreCase)
             {
                 { "MSBuildThisFileDirectory", Path.GetDirectoryName(path) + Path.DirectorySeparatorChar },

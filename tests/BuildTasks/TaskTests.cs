@@ -16,6 +16,7 @@ namespace Tests.BuildTasks
     public class TaskTests : IDisposable
     {
         private readonly string root;
+        private readonly string codeBranch = Environment.GetEnvironmentVariable("RS_CODEBRANCH");
 
         public TaskTests()
         {
@@ -28,6 +29,7 @@ namespace Tests.BuildTasks
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("RS_CODEBRANCH", codeBranch);
             Directory.Delete(root, true);
         }
 
