@@ -11,7 +11,7 @@ namespace ProjectGenerator.Exporters
     /// Exporter for VS2013 project files; it overrides only the version-specific elements and
     /// leaves the rest of the layout to MSProjExporter.
     /// </summary>
-    public sealed class VS2013ProjectExporter : MSProjExporter, IProjectExporter
+    public class VS2013ProjectExporter : MSProjExporter, IProjectExporter
     {
         /// <summary>
         /// The VS version string for this exporter.
