@@ -159,7 +159,7 @@ namespace BuildTasks
         public static void WriteAllLinesIfDifferent(string path, IEnumerable<string> contents)
         {
             var linesOut = contents.ToArray();
-            if (FileCompareByLine(path, linesOut) != 0)
+            if (!File.Exists(path) || FileCompareByLine(path, linesOut) != 0)
             {
                 File.WriteAllLines(path, contents);
             }

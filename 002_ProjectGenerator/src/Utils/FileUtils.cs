@@ -163,12 +163,12 @@ namespace ProjectGenerator.Utils
         }
 
         /// <summary>
-        /// Writes the file only when its lines differ, so an unchanged file keeps its timestamp.
-        /// The file is read first, so it must already exist.
+        /// Writes the file only when it is new or its lines differ, so an unchanged file keeps its
+        /// timestamp.
         /// </summary>
         public static void WriteAllLinesIfDifferent( String path, IEnumerable<String> contents )
         {
-            if ( FileUtils.FileCompareByLine( path, contents.ToArray() ) != 0 )
+            if ( !File.Exists( path ) || FileUtils.FileCompareByLine( path, contents.ToArray() ) != 0 )
             {
                 File.WriteAllLines( path, contents );
             }
