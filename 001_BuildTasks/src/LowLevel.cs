@@ -312,13 +312,13 @@ namespace BuildTasks
 
         /// <summary>
         /// Null, unnamed, missing, or newer-than-cache files all count as newer and set outOfDate.
-        /// The log line calls info.name, so a null info throws here.
+        /// The log line tolerates a null or unnamed info.
         /// </summary>
         private bool CheckNewerFile(CacheFileInfo info)
         {
             if( info == null || String.IsNullOrEmpty(info.name) || !File.Exists(info.name) || File.GetLastWriteTime(info.name) > cacheFilename.modified)
             {
-                LogMessage(MessageImportance.Low, "ProjGen: " + info.name + " NEWER THAN " + cacheFilename.name + " " + File.GetLastWriteTime(info.name).ToString() + " > " + cacheFilename.modified.ToString());
+                LogMessage(MessageImportance.Low, "ProjGen: " + info?.name + " NEWER THAN " + cacheFilename.name + " " + (String.IsNullOrEmpty(info?.name) ? "" : File.GetLastWriteTime(info.name).ToString()) + " > " + cacheFilename.modified.ToString());
                 outOfDate = true;
                 return true;
             }
