@@ -14,8 +14,8 @@ namespace ProjectGenerator.Exporters
 
         protected void CreateXmlDeclaration(XmlDocument doc)
         {
-            // The marker is added as a text node in front of the root element.
-            XmlText textNode = doc.CreateTextNode("// !$*UTF8*$!");
+            // The marker is added as a comment node in front of the root element.
+            XmlComment textNode = doc.CreateComment("// !$*UTF8*$!");
             doc.AppendChild(textNode);
         }
 
