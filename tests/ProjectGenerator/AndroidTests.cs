@@ -37,6 +37,14 @@ namespace Tests.ProjectGenerator
                 Assert.Contains("set(mylib_defines \"-DMYLIB_STATIC\")", cmake);
                 Assert.False(ws.Exists("lib/Android/mylib/build.gradle"));
 
+                ws.Write("lib/mylib.makefile", ws.Read("lib/mylib.makefile").Replace("}\n", "    Parse {\n        data\n    }\n}\n"));
+                ws.Write("lib/data.psc", "<ParserSchema>\n<structdef type=\"Data\" generate=\"class\">\n</structdef>\n</ParserSchema>\n");
+                var parse = ws.Run("suite.build", "lib/mylib.makefile");
+                Assert.True(parse.ExitCode == 0, parse.ToString());
+                string parsed = ws.Read("lib/Android/mylib.cmake");
+                Assert.Contains("add_custom_target(mylib_parcodegen ALL", parsed);
+                Assert.Contains("add_dependencies(mylib mylib_parcodegen)", parsed);
+
                 string app = "exe/Android/myexe/";
                 string lists = ws.Read(app + "app/CMakeLists.txt");
                 Assert.Contains("add_library(myexe SHARED ${myexe_src_files})", lists);

@@ -566,7 +566,11 @@ namespace ProjectGenerator.Exporters
 
             // The ALL target with the collected outputs is what drives every code-generation
             // command in a normal build.
-            this.WriteLineEnvSubst(this._project.Environment, "add_custom_target(" + this._projectName + " ALL");
+            // Projects that already declare a library target give the code-generation target its
+            // own name, and the library waits for it.
+            Boolean hasLibraryTarget = this._project.Targets.First(t => (t.Platform == Platform.Android)).ProjectType.Standard != ProjectType.StandardValues.Util;
+            String customTargetName = hasLibraryTarget ? this._projectName + "_parcodegen" : this._projectName;
+            this.WriteLineEnvSubst(this._project.Environment, "add_custom_target(" + customTargetName + " ALL");
             this.PushTableture(1);
             if (generatedFiles.Any())
             {
@@ -575,6 +579,11 @@ namespace ProjectGenerator.Exporters
             this.PopTableture();
             this.WriteLine(")");
             this.WriteLine("");
+            if (hasLibraryTarget)
+            {
+                this.WriteLineEnvSubst(this._project.Environment, "add_dependencies(" + this._projectName + " " + customTargetName + ")");
+                this.WriteLine("");
+            }
         }
 
         private String GetRelativePathForForceInclude(Uri currentPath, String filePath)
