@@ -210,9 +210,15 @@ namespace ProjectGenerator.Exporters
                     this.GetExportedFileListFromGroup(this.GetProjectName(), projectGroup, _exportedFiles);
                 }
 
-                this.PreDetermineExportedUnityFiles(_exportedFiles);
+                List<ExportedFile> unityFiles = new List<ExportedFile>();
+                this.PreDetermineExportedUnityFiles(unityFiles);
 
                 foreach (ExportedFile outFile in _exportedFiles)
+                {
+                    o_filenames.Add(outFile);
+                }
+
+                foreach (ExportedFile outFile in unityFiles)
                 {
                     o_filenames.Add(outFile);
                 }
@@ -286,6 +292,10 @@ namespace ProjectGenerator.Exporters
                 if (cmakeFileExporter.Export(outputFile))
                 {
                     o_filenamesExported.Add(e);
+                }
+                else
+                {
+                    result = false;
                 }
             }
             else
@@ -689,10 +699,9 @@ namespace ProjectGenerator.Exporters
 
         protected void PopTableture()
         {
-            // Peek after Pop throws InvalidOperationException if the stack becomes empty, so every
-            // pop must leave a base entry underneath.
+            // When the stack becomes empty the indent returns to zero.
             _tabletureQueue.Pop();
-            SetTableture(_tabletureQueue.Peek());
+            SetTableture(_tabletureQueue.Count > 0 ? _tabletureQueue.Peek() : 0);
         }
 
         protected void SetTableture(int numTabs)
