@@ -28,9 +28,9 @@ namespace ProjectGenerator.Exporters
         /// <param name="doc"></param>
         protected void CreateXmlDeclaration(XmlDocument doc)
         {
-            // The marker is added as a text node, so it must be appended before the root element,
+            // The marker is added as a comment node, so it must be appended before the root element,
             // and the document is expected to begin with it.
-            XmlText xmltext = doc.CreateTextNode("// !$*UTF8*$!");
+            XmlComment xmltext = doc.CreateComment("// !$*UTF8*$!");
             doc.AppendChild(xmltext);
         }
 
