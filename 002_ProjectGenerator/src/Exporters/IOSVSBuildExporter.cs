@@ -19,9 +19,9 @@ namespace ProjectGenerator.Exporters
 
         protected void CreateXmlDeclaration(XmlDocument doc)
         {
-            // Adds the "// !$*UTF8*$!" marker as a text node directly under the document, before
+            // Adds the "// !$*UTF8*$!" marker as a comment node directly under the document, before
             // the root element, so that it is the first thing written.
-            XmlText textNode = doc.CreateTextNode("// !$*UTF8*$!");
+            XmlComment textNode = doc.CreateComment("// !$*UTF8*$!");
             doc.AppendChild(textNode);
         }
 
