@@ -572,7 +572,7 @@ namespace ProjectGenerator.Exporters
                                 commandLine.Replace("&&", " ")));
                     }
                 }
-                else if (file.Custom && (extension == this.FileType))
+                else if (file.Custom && (extension == FileType.None || extension == this.FileType))
                 {
                     if (file.CustomCommand != null && (file.CustomCommand.Count() > 0))
                     {
