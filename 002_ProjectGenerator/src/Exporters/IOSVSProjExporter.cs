@@ -301,7 +301,7 @@ namespace ProjectGenerator.Exporters
         private Boolean CreateIOSVSProject(Project _project, ICollection<ExportedFile> o_filenamesExported, bool _verify)
         {
             // The default target is added again here, after PreDetermineExportedFiles may already
-            // have added it. Each call appends another copy when the list is non-empty.
+            // have added it. It is only added when the list is still empty.
             AddDefaultTarget();
 
             // Create platform directory
@@ -346,11 +346,9 @@ namespace ProjectGenerator.Exporters
                 }
             }
 
-            // The boolean result of the project write is discarded. Success is judged only by the
-            // file checks below when verify is on.
-            CreateIOSVSVCXProj(o_filenamesExported, _verify);
-
-            Boolean result = true;
+            // The boolean result of the project write is kept, and the file checks below are
+            // added to it when verify is on.
+            Boolean result = CreateIOSVSVCXProj(o_filenamesExported, _verify);
 
             // Verify everything that has been exported
             if (_verify == true)
@@ -618,10 +616,9 @@ namespace ProjectGenerator.Exporters
         {
             foreach (Target target in Project.Targets)
             {
-                // A project name is only appended when the target already names some Xcode
-                // targets. An empty list stays empty, and each call appends the name again, so
-                // repeated calls add duplicates.
-                if (IsTargetToBeExported(target) && target.XCodeSettings.Targets.Any())
+                // A project name is only appended when the target names no Xcode targets yet, so
+                // repeated calls add no duplicates.
+                if (IsTargetToBeExported(target) && !target.XCodeSettings.Targets.Any())
                 {
                     target.XCodeSettings.Targets.Add(GetProjectName());
                 }
