@@ -50,6 +50,24 @@ namespace Tests.ProjectGenerator
         }
 
         [Fact]
+        public void ASolutionListsItemsInFoldersWithSpacesAndSkipsAProjectWithNoFile()
+        {
+            using (var ws = new Workspace())
+            {
+                Samples.Write(ws, Samples.Suite("VS2019 VS2019_SLN"));
+                ws.Write("my suite/suite.build", ws.Read("suite.build"));
+                ws.Write("exe/myexe.guid", "1A622BEE-D45D-4F5C-BFCD-0D90D255123C");
+                var run = ws.Run("my suite/suite.build", "lib/mylib.makefile", "mysln.slndef");
+                Assert.True(run.ExitCode == 0, run.ToString());
+                Assert.Contains("A filename in the solution cannot be found : myexe", run.Output);
+                string sln = ws.Read("mysln_2019.sln");
+                Assert.Contains("\t\tmy suite/suite.build = my suite/suite.build", sln);
+                Assert.Contains("\"mylib\", \"lib/mylib_2019.vcxproj\"", sln);
+                Assert.DoesNotContain("\"myexe\"", sln);
+            }
+        }
+
+        [Fact]
         public void EachOperatorAndConditionReachesTheProject()
         {
             using (var ws = new Workspace())

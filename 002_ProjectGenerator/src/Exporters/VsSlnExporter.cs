@@ -263,7 +263,7 @@ namespace ProjectGenerator.Exporters
 
             Uri slnUri = new Uri(slnDir);
             Uri relativeUri = new Uri(path);
-            return slnUri.MakeRelativeUri(relativeUri).ToString().Replace('/', Path.DirectorySeparatorChar);
+            return Uri.UnescapeDataString(slnUri.MakeRelativeUri(relativeUri).ToString()).Replace('/', Path.DirectorySeparatorChar);
         }
 
         /// <summary>
@@ -361,6 +361,7 @@ namespace ProjectGenerator.Exporters
                     // Every candidate path that was tried is logged, to show why the lookup
                     // failed.
                     Log.Warning("A filename in the solution cannot be found : {0} : {1}, {2}", slnProj.Name, String.Join(" ", vcxprojSearches), String.Join(" ", csprojSearches));
+                    continue;
                 }
 
                 projectFilename = PathRelativeToSolution(solution, projectFilename);
