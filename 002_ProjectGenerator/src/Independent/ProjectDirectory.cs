@@ -68,9 +68,9 @@ namespace ProjectGenerator.Independent
         public Boolean Add(ProjectDirectory dir)
         {
             // Path is compared without regard to case. Only an existing entry whose IsVirtual
-            // matches this directory's counts as a duplicate, so the same path can appear once
+            // matches the added directory's counts as a duplicate, so the same path can appear once
             // virtual and once not.
-            if (this.Directories.Exists((a) => PathComparer.IgnoreCase.Equals(a.Path, dir.Path) && a.IsVirtual == this.IsVirtual))
+            if (this.Directories.Exists((a) => PathComparer.IgnoreCase.Equals(a.Path, dir.Path) && a.IsVirtual == dir.IsVirtual))
             {
                 return false;
             }
