@@ -79,13 +79,13 @@ namespace ProjectGenerator.Independent
                 parent = prop.GetValue(parent, null);
                 // A null part of the path is logged, and the next GetProperty call on null will
                 // then throw.
-                if (parent == null)
-                {
-                    Log.Error("Get MakeRule property didn't manage to retrieve an object for {0} in {1}", propName, fullname);
-                }
-                else if (i == numChildren - 1)
+                if (i == numChildren - 1)
                 {
                     prop.SetValue(child, value, null);
+                }
+                else if (parent == null)
+                {
+                    Log.Error("Get MakeRule property didn't manage to retrieve an object for {0} in {1}", propName, fullname);
                 }
                 i++;
             }
@@ -139,6 +139,7 @@ namespace ProjectGenerator.Independent
                 if (parent == null)
                 {
                     Log.Error("Get MakeRule property didn't manage to retrieve an object for {0} in {1} (it was null)", propName, fullname);
+                    return null;
                 }
             }
             return parent;
