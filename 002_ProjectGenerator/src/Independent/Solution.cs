@@ -371,6 +371,11 @@ namespace ProjectGenerator.Independent
                         // and the file name is null.
                         KeyValuePair<String, String> val = rules.AutoDeps.FirstOrDefault(d => d.Key.Equals(depName, StringComparison.OrdinalIgnoreCase));
                         String projectFilename = val.Value;
+                        if (projectFilename == null)
+                        {
+                            Log.Error("Missing auto dependency file ({1}) for solution project {0}", solutionProjectName, depName);
+                            continue;
+                        }
                         autodeppedlist.Add(new Tuple<String, String, SolutionProject>(depName, projectFilename, slnProj));
                     }
                 }
@@ -397,6 +402,11 @@ namespace ProjectGenerator.Independent
                     {
                         KeyValuePair<String, String> val = rules.AutoDeps.FirstOrDefault(d => d.Key.Equals(depName, StringComparison.OrdinalIgnoreCase));
                         String projectFilename = val.Value;
+                        if (projectFilename == null)
+                        {
+                            Log.Error("Missing auto dependency file ({1}) for solution project {0}", solutionProjectName, depName);
+                            continue;
+                        }
                         // Count >= 2 means the regex has at least one capture group; only group 1
                         // is substituted, for "$(1)".
                         if (m.Groups.Count >= 2) // if we have groups specified by the regex, add them to the propject filename for consumption post match.
@@ -424,7 +434,7 @@ namespace ProjectGenerator.Independent
             {
                 String dependencyName = tuple.Item1;
                 String dependencypath = tuple.Item2;
-                // A null path from a missing AutoDeps entry makes GetFullPath throw here.
+                // Rules with no AutoDeps entry were skipped above, so the path is never null here.
                 dependencypath = System.IO.Path.GetFullPath(dependencypath);
                 String sourceProjectDir = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(Path));
                 SolutionProject sourceProj = tuple.Item3;
