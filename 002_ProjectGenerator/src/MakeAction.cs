@@ -123,7 +123,7 @@ namespace ProjectGenerator
                         }
                         break;
                     case MakeAssignmentOperator.Set:
-                        if (property is String)
+                        if (property is String || property == null)
                         {
                             target.SetPropertyValue(this.Setting, (String)value);
                         }
