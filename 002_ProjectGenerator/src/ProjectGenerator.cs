@@ -144,12 +144,13 @@ namespace ProjectGenerator
 				try
 				{
 					// If no uninitialized instance can be made, newVal stays the source object and
-					// Apply then copies its fields onto itself.
+					// is returned as it is.
 					newVal = FormatterServices.GetUninitializedObject(valType);
 				}
 				catch (Exception)
 				{
 					// no instance can be created, so default to reference copy
+					return newVal;
 				}
 
 				Apply(val, newVal, constructCollection: true);
@@ -180,7 +181,8 @@ namespace ProjectGenerator
 					if (field.weakReference)
 					{
 						// Horrible hax to clone a weak reference - crossing fingers, hope for the best.
-						var weakRef = new WeakReference(((WeakReference)field.fieldInfo.GetValue(from)).Target);
+						var fromWeakRef = (WeakReference)field.fieldInfo.GetValue(from);
+						var weakRef = fromWeakRef == null ? null : new WeakReference(fromWeakRef.Target);
 						field.fieldInfo.SetValue(to, weakRef);
 					}
 					else if (field.copyNotClone)
@@ -205,7 +207,14 @@ namespace ProjectGenerator
 				// The destination was created uninitialized, so a constructor is run on it here to
 				// set up its internal storage before items are added.
 				ConstructorInfo constructor = toCollection.GetType().GetConstructor(new Type[] { typeof(int) });
-				if (constructor != null)
+				var comparerProp = toCollection.GetType().GetProperty("Comparer");
+				ConstructorInfo comparerConstructor = comparerProp == null ? null : toCollection.GetType().GetConstructor(new Type[] { typeof(int), comparerProp.PropertyType });
+				if (comparerConstructor != null)
+				{
+					// keep the source's comparer so lookups behave the same in the clone.
+					comparerConstructor.Invoke(toCollection, new object[] { fromCollection.Count, comparerProp.GetValue(fromCollection) });
+				}
+				else if (constructor != null)
 				{
 					// if the to collection has a constructor with an int initializer, it should represent capacity.
 					// use it, since it will be significantly faster.
@@ -239,7 +248,13 @@ namespace ProjectGenerator
 
 			if (toDictionary == null)
 			{
-				addMethod = to.GetType().GetMethod("Add");
+				addMethod = to.GetType().GetMethod("Add") ?? to.GetType().GetMethod("Enqueue");
+				if (addMethod == null)
+				{
+					// A stack enumerates from the top, so its items are pushed back in reverse order.
+					addMethod = to.GetType().GetMethod("Push");
+					fromIter = fromCollection.Cast<object>().Reverse().GetEnumerator();
+				}
 			}
 			Type keyValueType = null;
 			PropertyInfo prop_Key = null;
