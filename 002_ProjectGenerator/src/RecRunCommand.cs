@@ -184,7 +184,8 @@ namespace ProjectGenerator
                             Diff dif = new Diff(fromc.GetType());
                             this.current.Push(dif);
 
-                            while (fe.MoveNext() == true && te.MoveNext() == true)
+                            bool fm, tm;
+                            while ((fm = fe.MoveNext()) == true & (tm = te.MoveNext()) == true)
                             {
                                 if (Compare(fe.Current, te.Current) == false)
                                 {
@@ -197,7 +198,7 @@ namespace ProjectGenerator
                             // matched.
                             if (req == true)
                             {
-                                if (fe.MoveNext() == true || te.MoveNext() == true)
+                                if (fm != tm)
                                 {
                                     req = false;
                                 }
