@@ -108,6 +108,7 @@ namespace ProjectGenerator
                             {
                                 index = count;
                                 foundCount++;
+                                task.dependencies.Add(buildTask);
                                 break;
                             }
                         }
@@ -130,6 +131,11 @@ namespace ProjectGenerator
                 else
                 {
                     tasks.Add(task);
+                }
+
+                lock (running)
+                {
+                    task.dependencies.AddRange(running.Where(a => preTasks.Any(p => (object)p == (object)a.task)));
                 }
             }
             FillUp();
