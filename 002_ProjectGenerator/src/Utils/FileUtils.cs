@@ -74,18 +74,22 @@ namespace ProjectGenerator.Utils
             path = path.Replace( '/', Path.DirectorySeparatorChar );
             if ( File.Exists( path ) )
             {
-                path = Directory.GetFiles( Path.GetDirectoryName( path ), Path.GetFileName( path ) )[0];
+                path = Directory.GetFiles( Path.GetDirectoryName( Path.GetFullPath( path ) ), Path.GetFileName( path ) )[0];
             }
             else if ( Directory.Exists( path ) )
             {
                 // A trailing separator is dropped for the lookup and added back afterwards.
                 bool wasEndingSlash = path[path.Length - 1] == Path.DirectorySeparatorChar;
-                string perfDirOnly = path.TrimEnd( '/', '\\' );
+                string perfDirOnly = Path.GetFullPath( path ).TrimEnd( '/', '\\' );
+                string parentDir = Path.GetDirectoryName( perfDirOnly );
 
-                path = Directory.GetDirectories( Path.GetDirectoryName( perfDirOnly ), Path.GetFileName( perfDirOnly ) )[0];
-                if ( wasEndingSlash )
+                if ( parentDir != null )
                 {
-                    path += Path.DirectorySeparatorChar;
+                    path = Directory.GetDirectories( parentDir, Path.GetFileName( perfDirOnly ) )[0];
+                    if ( wasEndingSlash )
+                    {
+                        path += Path.DirectorySeparatorChar;
+                    }
                 }
             }
             return Path.GetFullPath( path );
@@ -187,7 +191,7 @@ namespace ProjectGenerator.Utils
         public TemporaryStream( string path )
             : base( TestTempName( path ) )
         {
-            filename = path;
+            filename = Path.GetFullPath( path );
         }
 
         public override void Close()
@@ -240,7 +244,7 @@ namespace ProjectGenerator.Utils
         public TemporaryFileStream( string path, FileMode mode, FileAccess access, FileShare share )
             : base( TestTempName( path, mode ), mode, access, share )
         {
-            filename = path;
+            filename = Path.GetFullPath( path );
         }
 
         public override void Close()
