@@ -119,7 +119,7 @@ namespace ProjectGenerator.Exporters
         /// Stack of indent depths; the current indent string is rebuilt from the top entry on every
         /// push and pop.
         /// </summary>
-        private Stack<int> _tabletureQueue = new Stack<int>();
+        private Stack<int> _tabletureStack = new Stack<int>();
         private string _tableture = string.Empty;
         private List<ExportedFile> _exportedFiles = new List<ExportedFile>();
         #endregion
@@ -693,15 +693,15 @@ namespace ProjectGenerator.Exporters
 
         protected void PushTableture(int numTabs)
         {
-            _tabletureQueue.Push(numTabs);
+            _tabletureStack.Push(numTabs);
             SetTableture(numTabs);
         }
 
         protected void PopTableture()
         {
             // When the stack becomes empty the indent returns to zero.
-            _tabletureQueue.Pop();
-            SetTableture(_tabletureQueue.Count > 0 ? _tabletureQueue.Peek() : 0);
+            _tabletureStack.Pop();
+            SetTableture(_tabletureStack.Count > 0 ? _tabletureStack.Peek() : 0);
         }
 
         protected void SetTableture(int numTabs)

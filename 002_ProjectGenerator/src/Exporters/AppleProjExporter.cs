@@ -4365,8 +4365,8 @@ namespace ProjectGenerator.Exporters
         {
             this.SetTableture(0);
 
-            m_tabletureQueue.Clear();
-            m_tabletureQueue.Push(0);
+            m_tabletureStack.Clear();
+            m_tabletureStack.Push(0);
 
             m_sRootObjectIdentifier = AppleProjExporter.INVALID;
             m_sProjectBuildConfigurationListIdentifier = AppleProjExporter.INVALID;
@@ -4456,7 +4456,7 @@ namespace ProjectGenerator.Exporters
         /// </summary>
         private void PushTableture(int _numTabs)
         {
-            m_tabletureQueue.Push(_numTabs);
+            m_tabletureStack.Push(_numTabs);
             this.SetTableture(_numTabs);
         }
 
@@ -4466,8 +4466,8 @@ namespace ProjectGenerator.Exporters
         /// </summary>
         private void PopTableture()
         {
-            m_tabletureQueue.Pop();
-            this.SetTableture(m_tabletureQueue.Peek());
+            m_tabletureStack.Pop();
+            this.SetTableture(m_tabletureStack.Peek());
         }
 
         private void SetTableture(int _numTabs)
@@ -4684,7 +4684,7 @@ namespace ProjectGenerator.Exporters
         private List<String> m_debugGeneratedIDs = new List<String>();
 
         // Output formatting
-        private Stack<int> m_tabletureQueue = new Stack<int>();
+        private Stack<int> m_tabletureStack = new Stack<int>();
         /// <summary>
         /// The current indent, rebuilt by SetTableture as that many tab characters.
         /// </summary>

@@ -46,7 +46,7 @@ namespace ProjectGenerator.Exporters
 
         protected void PushTableture(Int32 numTabs)
         {
-            this._tabletureQueue.Push(numTabs);
+            this._tabletureStack.Push(numTabs);
             this.SetTableture(numTabs);
         }
 
@@ -56,8 +56,8 @@ namespace ProjectGenerator.Exporters
         /// </summary>
         protected void PopTableture()
         {
-            this._tabletureQueue.Pop();
-            this.SetTableture(this._tabletureQueue.Peek());
+            this._tabletureStack.Pop();
+            this.SetTableture(this._tabletureStack.Peek());
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace ProjectGenerator.Exporters
 
         private String _filePath;
 
-        private Stack<Int32> _tabletureQueue = new Stack<Int32>();
+        private Stack<Int32> _tabletureStack = new Stack<Int32>();
         private String _tableture = "";
     }
 
