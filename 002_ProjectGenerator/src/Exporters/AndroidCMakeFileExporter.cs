@@ -243,7 +243,7 @@ namespace ProjectGenerator.Exporters
                 // code generation.
                 if (this._pscFiles.Any())
                 {
-                    this.GenerateCustomTargetForPSCFiles(this._pscFiles);
+                    this.GenerateCustomTargetForPSCFiles(androidTarget, this._pscFiles);
                 }
             }
             return true;
@@ -488,7 +488,7 @@ namespace ProjectGenerator.Exporters
             return false;
         }
 
-        private void GenerateCustomTargetForPSCFiles(ICollection<String> pscFiles)
+        private void GenerateCustomTargetForPSCFiles(Target androidTarget, ICollection<String> pscFiles)
         {
             ICollection<String> generatedFiles = new List<String>();
             ICollection<String> generatedContent = new List<String>();
@@ -568,7 +568,7 @@ namespace ProjectGenerator.Exporters
             // command in a normal build.
             // Projects that already declare a library target give the code-generation target its
             // own name, and the library waits for it.
-            Boolean hasLibraryTarget = this._project.Targets.First(t => (t.Platform == Platform.Android)).ProjectType.Standard != ProjectType.StandardValues.Util;
+            Boolean hasLibraryTarget = androidTarget.ProjectType.Standard != ProjectType.StandardValues.Util;
             String customTargetName = hasLibraryTarget ? this._projectName + "_parcodegen" : this._projectName;
             this.WriteLineEnvSubst(this._project.Environment, "add_custom_target(" + customTargetName + " ALL");
             this.PushTableture(1);
