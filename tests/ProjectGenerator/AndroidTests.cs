@@ -61,6 +61,7 @@ namespace Tests.ProjectGenerator
                 Assert.Contains("minSdkVersion 21", module);
                 Assert.Contains("versionCode 3", module);
                 Assert.Contains("versionName \"1.2\"", module);
+                Assert.Contains("debug {\n\t\t\tdebuggable true\n\t\t\tminifyEnabled false\n\t\t\texternalNativeBuild {", module.Replace("\r", ""));
             }
         }
 

@@ -12,7 +12,11 @@ namespace Tests.ProjectGenerator
         private static void WriteApp(Workspace ws, string exporter, string platform)
         {
             Samples.Write(ws, Samples.Suite(exporter, "NewPlatform " + platform + " {\n    Config Debug\n    Config Release\n}\n",
-                "Rules {\n    Scratch.IOSPList_CFBundleIdentifier = 'com.example.myapp'\n}\n"));
+                "Rules {\n    Scratch.IOSPList_CFBundleIdentifier = 'com.example.myapp'\n    ScratchList.IOSResourceFiles = '" + ws.Full("app/res/readme.txt") + "'\n" +
+                "    ScratchList.IOSResourceFolders = '" + ws.Full("app/resA") + "'\n    ScratchList.IOSResourceFolders += '" + ws.Full("app/resB") + "'\n}\n"));
+            ws.Write("app/res/readme.txt", "");
+            ws.Write("app/resA/sub/x/a.dat", "");
+            ws.Write("app/resB/sub/x/b.dat", "");
             ws.Write("app/myapp.makefile", "Project myapp\nProjectType Exe\nIOSProductName My App\nIOSDeploymentTarget 9.0\nIOSAppIconFolder icons\nIOSLaunchImageFolder launch\n" +
                 "IOSSupportedOrientationsIPhone phone {\n    Portrait\n    LandscapeLeft\n}\nIOSAppStorelanguages langs {\n    en\n    fr\n}\n" +
                 "Files {\n    main.cpp\n}\nLibraries {\n    ../lib/mylib\n}\n");
@@ -42,12 +46,16 @@ namespace Tests.ProjectGenerator
             using (var ws = new Workspace())
             {
                 WriteApp(ws, "XCODE_IOS", "IOS");
+                ws.Environment["LANG"] = "de_DE.UTF-8";
                 var run = ws.Run("suite.build", "lib/mylib.makefile", "app/myapp.makefile");
                 Assert.True(run.ExitCode == 0, run.ToString());
                 Assert.Contains("XCodeAppIconSetExporter : Missing image asset for 1024x1024 1x icon size?!", run.Output);
 
                 string pbxproj = ws.Read("app/IOS/myapp.xcodeproj/project.pbxproj");
                 AssertConsistent(pbxproj);
+                Assert.StartsWith("// !$*UTF8*$!\n{", pbxproj.Replace("\r", ""));
+                Assert.Contains("/* readme.txt */ = {isa = PBXFileReference; lastKnownFileType = file; name = readme.txt;", pbxproj);
+                Assert.Contains("/* b.dat */ = {isa = PBXFileReference; lastKnownFileType = file; name = b.dat;", pbxproj);
                 AssertConsistent(ws.Read("lib/IOS/mylib.xcodeproj/project.pbxproj"));
                 Assert.DoesNotContain("INVALID", ws.Read("lib/IOS/mylib.xcodeproj/project.pbxproj"));
                 Assert.Contains("path = ../../lib/IOS/mylib.xcodeproj;", pbxproj);
@@ -66,8 +74,18 @@ namespace Tests.ProjectGenerator
 
                 string icons = ws.Read("app/IOS/Images.xcassets/AppIcon.appiconset/Contents.json");
                 Assert.Contains("\"filename\" : \"icon87.png\"", icons);
+                Assert.Contains("\"83.5x83.5\"", icons);
                 Assert.True(ws.Exists("app/IOS/Images.xcassets/AppIcon.appiconset/icon167.png"));
                 Assert.Matches("\"filename\" +: \"launch.png\"", ws.Read("app/IOS/Images.xcassets/LaunchImage.launchimage/Contents.json"));
+
+                // An edited plist is kept when -fastbuild, which starts in the root, generates again.
+                ws.Write("Directory.Build.props", "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n  <PropertyGroup>\n" +
+                    "    <RS_CODEBRANCH>$(MSBuildThisFileDirectory)</RS_CODEBRANCH>\n  </PropertyGroup>\n</Project>\n");
+                ws.Write("projgen.config", "suite.build\n");
+                ws.Write("app/IOS/myapp.plist", plist + "<!-- edited -->");
+                var fast = ws.Run("-fastbuild", "-force", "app/myapp.makefile");
+                Assert.True(fast.ExitCode == 0, fast.ToString());
+                Assert.EndsWith("<!-- edited -->", ws.Read("app/IOS/myapp.plist"));
             }
         }
 

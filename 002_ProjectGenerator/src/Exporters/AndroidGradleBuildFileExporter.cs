@@ -464,22 +464,22 @@ namespace ProjectGenerator.Exporters
             string cFlags = "";
             string cppFlags = "";
 
+            if ( configName.Equals( "final", System.StringComparison.OrdinalIgnoreCase ) )
+            {
+                WriteLine( "minifyEnabled true" );
+            }
+            else
+            {
+                WriteLine( "debuggable true" );
+                WriteLine( "minifyEnabled false" );
+            }
+
             WriteLine( "externalNativeBuild {" );
             PushTableture( 4 );
             {
                 WriteLine( "cmake {" );
                 PushTableture( 5 );
                 {
-                    if ( configName.Equals( "final", System.StringComparison.OrdinalIgnoreCase ) )
-                    {
-                        WriteLine( "minifyEnabled true" );
-                    }
-                    else
-                    {
-                        WriteLine( "debuggable true" );
-                        WriteLine( "minifyEnabled false" );
-                    }
-
                     string cmakeConfigName = "release";
                     if ( configName.Equals( "debug", System.StringComparison.OrdinalIgnoreCase ) )
                     {

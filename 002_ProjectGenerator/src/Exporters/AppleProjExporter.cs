@@ -1002,7 +1002,7 @@ namespace ProjectGenerator.Exporters
                 preferenceConfigCFBundleURLNameKey,
                 preferenceConfigCFBundleURLSchemes);
 
-            string fullFilename = System.IO.Path.GetFullPath(_targetFileName);
+            string fullFilename = System.IO.Path.Combine(outputDirectory, _targetFileName);
             // A plist already on disk is never regenerated, only reported as exported, so edits
             // made to it survive regeneration. Only newly written plists are recorded in
             // m_generatedPlistFiles.
@@ -1875,8 +1875,6 @@ namespace ProjectGenerator.Exporters
             relativePathFinal = relativePathFinal.Replace('\\', '/');
 
             String fileReferenceId = this.GenerateFileReferenceID(_path);
-            this.WriteLine(fileReferenceId + " /* " + filename + " */ = {isa = PBXFileReference; lastKnownFileType = " + lastKnownFileType + "; name = " + filename + "; path = " + relativePathFinal + "; sourceTree = \"<group>\"; };");
-
             o_outputGroup.Files.Add(_path, new AppleProjExporter.FileDetails(fileReferenceId, filename, lastKnownFileType, relativePathFinal));
 
             return fileReferenceId;
@@ -2558,6 +2556,27 @@ namespace ProjectGenerator.Exporters
             {
                 var details = directoryKeyValue.Value;
                 WriteLine(details.Item1 + " /* " + details.Item2 + " */ = {isa = PBXFileReference; lastKnownFileType = folder; name = " + details.Item2 + "; path = " + details.Item3 + "; sourceTree = \"<group>\"; };");
+            }
+
+            this.WriteFileReferencesResourceFiles(m_resourceFileReferences);
+        }
+
+        private void WriteFileReferencesResourceFiles(AppleProjExporter.Group _group)
+        {
+            // The folder references in the tree carry only their ID; their lines are written above.
+            foreach (KeyValuePair<string, AppleProjExporter.FileDetails> fileKeyValue in _group.Files)
+            {
+                if (m_resourceFileReferencesDirectoryReferences.ContainsKey(fileKeyValue.Key) == false)
+                {
+                    AppleProjExporter.FileDetails details = fileKeyValue.Value;
+                    WriteLine(details.fileReferenceID + " /* " + details.fileName + " */ = {isa = PBXFileReference; lastKnownFileType = " + details.lastKnownFileType + "; name = " + details.fileName + "; path = " + details.relativePathFinal + "; sourceTree = \"<group>\"; };");
+                }
+            }
+
+            // Iterate over any sub groups
+            foreach (KeyValuePair<string, AppleProjExporter.Group> groupKeyValue in _group.Groups)
+            {
+                this.WriteFileReferencesResourceFiles(groupKeyValue.Value);
             }
         }
 
@@ -4162,10 +4181,10 @@ namespace ProjectGenerator.Exporters
 
                 if (subGroup.Files.Count > 0 || subGroup.Groups.Count > 0)
                 {
-                    if (o_group.Groups.ContainsKey(subDirectory) == true)
+                    if (o_group.Groups.ContainsKey(subDirname) == true)
                     {
-                        o_group.Groups[subDirectory].Files = o_group.Groups[subDirectory].Files.Concat(subGroup.Files).ToDictionary(x => x.Key, x => x.Value);
-                        o_group.Groups[subDirectory].Groups = o_group.Groups[subDirectory].Groups.Concat(subGroup.Groups).ToDictionary(x => x.Key, x => x.Value);
+                        AppleProjExporter.Group existingGroup = o_group.Groups[subDirname];
+                        this.ScanResourceDirectoryFiles(subDirectory, _ignoreDirectories, _ignoreFiles, _ignoreExtensions, ref existingGroup);
 
 						Log.Warning("XcodeExporter : ScanResourceDirectoryFiles : Directory already added?! : Merging multiple instances of {0} together - check your generated projects", subDirectory);
                     }

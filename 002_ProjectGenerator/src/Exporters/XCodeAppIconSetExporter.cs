@@ -180,7 +180,7 @@ using ProjectGenerator.Independent;
 
                 writer.WritePropertyName("size");
                 // Written as points, e.g. "29x29" or "83.5x83.5", with the scale in its own field.
-                writer.Write(entry.pixels.ToString()+"x"+entry.pixels.ToString());
+                writer.Write(entry.pixels.ToString(System.Globalization.CultureInfo.InvariantCulture)+"x"+entry.pixels.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 
                 writer.WritePropertyName("scale");
                 writer.Write(entry.mag.ToString()+"x");
