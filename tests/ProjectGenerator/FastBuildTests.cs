@@ -18,11 +18,19 @@ namespace Tests.ProjectGenerator
         internal static void WriteTree(Workspace ws)
         {
             Samples.Write(ws, Samples.Suite("VS2019 VS2019_SLN"));
+            WriteConfig(ws);
+            ws.Write("lib/mylib.guid", "11111111-2222-3333-4444-555555555555");
+            ws.Write("exe/myexe.guid", "66666666-7777-8888-9999-AAAAAAAAAAAA");
+        }
+
+        /// <summary>
+        /// A Directory.Build.props naming the code branch and a projgen.config naming suite.build.
+        /// </summary>
+        internal static void WriteConfig(Workspace ws)
+        {
             ws.Write("Directory.Build.props", "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n  <PropertyGroup>\n" +
                 "    <RS_CODEBRANCH>$(MSBuildThisFileDirectory)</RS_CODEBRANCH>\n  </PropertyGroup>\n</Project>\n");
             ws.Write("projgen.config", "# the build file\nsuite.build\n");
-            ws.Write("lib/mylib.guid", "11111111-2222-3333-4444-555555555555");
-            ws.Write("exe/myexe.guid", "66666666-7777-8888-9999-AAAAAAAAAAAA");
         }
 
         private static void Age(Workspace ws)

@@ -79,9 +79,7 @@ namespace Tests.ProjectGenerator
                 Assert.Matches("\"filename\" +: \"launch.png\"", ws.Read("app/IOS/Images.xcassets/LaunchImage.launchimage/Contents.json"));
 
                 // An edited plist is kept when -fastbuild, which starts in the root, generates again.
-                ws.Write("Directory.Build.props", "<Project xmlns=\"http://schemas.microsoft.com/developer/msbuild/2003\">\n  <PropertyGroup>\n" +
-                    "    <RS_CODEBRANCH>$(MSBuildThisFileDirectory)</RS_CODEBRANCH>\n  </PropertyGroup>\n</Project>\n");
-                ws.Write("projgen.config", "suite.build\n");
+                FastBuildTests.WriteConfig(ws);
                 ws.Write("app/IOS/myapp.plist", plist + "<!-- edited -->");
                 var fast = ws.Run("-fastbuild", "-force", "app/myapp.makefile");
                 Assert.True(fast.ExitCode == 0, fast.ToString());
